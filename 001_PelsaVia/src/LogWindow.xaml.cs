@@ -1,0 +1,46 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PelsaVia
+{
+    /// <summary>
+    /// LogWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class LogWindow : Window
+    {
+        
+        /// <summary>
+        /// Widens column 1 to fill whatever width the other columns leave. Example: a 600-wide list
+        /// with column 0 at 150 gives column 1 a width of 440.
+        /// </summary>
+        private void listView1_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (e.WidthChanged)
+            {
+                var gv = listView1.View as GridView;
+                double value = 0;
+                for (int i = 0; i < gv.Columns.Count; i++)
+                {
+                    if (i != 1)
+                        value += gv.Columns[i].Width;
+                }
+                double value2 = listView1.ActualWidth - value;
+                gv.Columns[1].Width = value2-10;
+            }
+        }
+
+        public LogWindow()
+        {
+            InitializeComponent();
+        }
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+
+            // Closing is cancelled and the window only hidden, so the same instance can be shown
+            // again.
+            e.Cancel = true;
+            this.Hide();
+        }
+    }
+}

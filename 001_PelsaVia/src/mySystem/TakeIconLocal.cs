@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Windows;
+using ICSharpCode.SharpZipLib.Zip;
+using System.Drawing;
+
+/// <summary>
+/// 本地取图标
+/// </summary>
+namespace PelsaVia.mySystem
+{
+    class TakeIconLocal : ProgressItem
+    {
+        public string filePath = "";
+        public Bitmap bitmap = null;
+        
+        public string apkName = "";
+
+        private static int count = 1;
+        public override bool Init()
+        {
+            if (count > 0)
+            { count--; return true; }
+            return false;
+        }
+        public override void Execute()
+        {
+            string iconname = "";
+
+            ZipFile zipFile = null;
+            string apkPath = @".\data\apk\temp\" + Path.GetFileName(filePath);
+
+            try
+            {
+
+
+                String temp = DosCommandOutput.Execute("aapt.exe", "dump badging \"" + apkPath + "\"", 2000, true).Trim();
+
+                if (temp.Contains("application:"))
+                {
+
+                    int startIndex = temp.IndexOf("icon=") + 5 + 1;
+                    iconname = temp.Substring(startIndex);
+                    int endIndex = iconname.IndexOf("'");
+                    iconname = iconname.Substring(0, endIndex);
+                }
+
+                if (temp.Contains("application:"))
+                {
+
+                    int startIndex = temp.IndexOf("label=") + 6 + 1;
+                    this.apkName = temp.Substring(startIndex);
+                    int endIndex = apkName.IndexOf("'");
+                    this.apkName = apkName.Substring(0, endIndex);
+                }
+
+                if (string.IsNullOrEmpty(iconname))
+                {
+                    throw new Exception("Cannot find icon path!");
+                }
+                try{
+                zipFile = new ZipFile(filePath); bitmap=(Bitmap)Bitmap.FromStream(zipFile.GetInputStream(zipFile.FindEntry(iconname, true)));
+                }catch(Exception e){
+                    System.Diagnostics.Debug.WriteLine("异常--------------TakeIconLocal"+e.Message);
+                }
+                zipFile.Close();
+
+
+            }
+            catch (Exception ex)
+            {
+                if (zipFile != null)
+                {
+                    zipFile.Close();
+                }
+                System.Diagnostics.Debug.WriteLine("正常异常------------TakeIconLocal" + ex.Message);
+                bitmap = Util.FetchIcon("");
+            }
+            finally
+            {
+                count++;
+            }
+            
+
+        }
+    }
+}

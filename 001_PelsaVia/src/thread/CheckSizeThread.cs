@@ -1,0 +1,92 @@
+using System;
+using System.Threading;
+using PelsaVia.pages;
+using System.Diagnostics;
+using System.Timers;
+using PelsaVia.mySystem;
+using System.Text.RegularExpressions;
+using System.Windows.Threading;
+
+namespace PelsaVia.thread
+{
+    /// <summary>
+    /// Every 500 ms reads the file size on the phone through busybox. Reports it as a percentage of
+    /// the expected size until it rounds to 100.
+    /// </summary>
+    class CheckSizeThread : MyThread
+    {
+        #region 成员变量
+        public System.Timers.Timer t;
+        private String fileName;
+        private String filePath;
+        private String fileSize;//文件总Siz
+        private string taskName;//文件名
+
+        //事件
+        public event UpdataHandler updataEvent; //完成事件
+        #endregion
+        public CheckSizeThread(string path, string fName, string size, string tName)
+        {
+            this.fileName = fName;
+            this.filePath = path;
+            this.fileSize = size;
+            this.taskName = tName;
+        }
+        public override void run()
+        {
+            // run returns at once. Ticks run on thread-pool threads, so updataEvent handlers are
+            // called off the UI thread.
+            t = new System.Timers.Timer(500);//默认每半秒检测一次安装情况
+            t.Elapsed += new ElapsedEventHandler(theout);
+            t.AutoReset = true;//是否重复执行 
+            t.Enabled = true;//是否执行
+        }
+
+        public void theout(object source, ElapsedEventArgs e)
+        {
+            try
+            {
+                if (GlobalVariableClass.IsStop == true)//停止线程
+                {
+                    // Dispose stops further ticks, but this tick still goes on to the size check.
+                    this.t.Dispose();//停止运行
+                }
+
+                string checkSizer = DosCommandOutput.busyboxExec("ls -l " + filePath + fileName + "");
+                string nSize = "0";
+                //正则匹配
+                nSize = MatchString.GetSize(checkSizer);
+                Debug.WriteLine("rrrrrrrrrrrrrrr"+nSize);
+
+                Debug.WriteLine(this.taskName + "---------安装大小----------" + checkSizer);
+                if (updataEvent != null && nSize != "" && Regex.IsMatch(nSize, @"\d+"))
+                {
+                    // Both sizes are parsed as numbers on every tick. For example 512 of 2048
+                    // gives 25.
+                    double ss = (Double.Parse(nSize) * 100) / Double.Parse(this.fileSize);
+                    if (ss != 0)
+                    {
+                        updataEvent(Math.Round(ss, 2), "正在安装  " + taskName);
+                    }
+                    // Anything from 99.5 up rounds to 100 and counts as done.
+                    if ((int)(Math.Round(ss)) == 100)
+                    {
+                        if (updataEvent != null)
+                        {
+                            updataEvent(100, "安装完成  " + taskName);
+                        }
+                        this.t.Dispose();//停止运行
+                        // A tick already in flight then fails the updataEvent != null test and
+                        // reports nothing more.
+                        this.updataEvent = null;
+                    }
+                    Debug.WriteLine(this.taskName + "---------安装进度----------" + (int)(Math.Round(ss)));
+                }
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine("异常--------CheckSizeThread：" + ex.Message);
+            }
+        }
+    }
+}

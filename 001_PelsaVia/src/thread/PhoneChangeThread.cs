@@ -1,0 +1,164 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using PelsaVia.mySystem;
+
+namespace PelsaVia.thread
+{
+    /// <summary>
+    /// Grabs one screen frame through the local adb server and shows it on the page.
+    /// </summary>
+    internal class PhoneChangeThread : MyThread
+    {
+        private PhonePage w;
+        private static BitmapSource bitmap;
+        private byte[] bytes2;
+        private int version;
+        private int bpp;
+        private int size;
+        private int xWidth;
+        private int yHeight;
+        private int red_offset;
+        private int red_length;
+        private int blue_offset;
+        private int blue_length;
+        private int green_offet;
+        private int green_length;
+        private int alpha_offset;
+        private int alpha_length;
+        private PixelFormat pf = PixelFormats.Bgr32;
+        private int rawStride;
+        public PhoneChangeThread(PhonePage wel)
+        {
+            this.w = wel;
+            // 8388608 = 8 × 1024 × 1024; frame data past 8 MiB is not read.
+            bytes2 = new byte[8388608];
+        }
+        public override void run()
+        {
+
+
+            Updata();
+            // WPF controls are touched only in Updata2, so it runs on the UI dispatcher.
+            w.phoneCenter.Dispatcher.Invoke(DispatcherPriority.SystemIdle, new Action(Updata2));
+            Debug.WriteLine("1111");
+        }
+        public void Updata()
+        {
+            Debug.WriteLine("begin update");
+            try
+            {
+                if (!(DosCommandOutput.ADBExec("get-serialno", 0, true)).StartsWith("un"))
+                {
+                    Debug.WriteLine("333");
+                    IPEndPoint ip = new IPEndPoint(IPAddress.Parse("127.0.0.1"), int.Parse("5037"));
+                    Socket sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    sk.Connect(ip);
+                    // Requests carry their length as four hex digits: "framebuffer:" is 12
+                    // characters, 0x000C; "001F" (31) fits "host:transport:" plus a 16-character
+                    // serial.
+                    string str = "000Cframebuffer:";
+                    string str2 = "001Fhost:transport:" + DosCommandOutput.ADBExec("get-serialno", 0, true).Trim("\n\r".ToCharArray());
+                    byte[] date = new byte[8388608];
+                    sk.Send(Encoding.Default.GetBytes(str2), str2.Length, SocketFlags.None);
+                    int len;
+                    try
+                    {
+                        len = sk.Receive(date, date.Length, SocketFlags.None);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.WriteLine("w3" + e.Message);
+                    }
+                    string str1 = Encoding.Default.GetString(date);
+
+
+                    sk.Send(Encoding.Default.GetBytes(str), str.Length, SocketFlags.None);
+                    int offset = 0;
+                    do
+                    {
+                        // Reads until the server closes, at most 1 MiB per call; a full buffer
+                        // gives count 0 and ends the loop.
+                        len = sk.Receive(date, offset, Math.Min(1048576, date.Length - offset), SocketFlags.None);
+                        offset += len;
+                    } while (len > 0);
+
+                    int[] int2 = new int[13];
+                    MemoryStream ms = new MemoryStream(date);
+                    // After a 4-byte status come 13 ints, so pixels start at 4 + 13 × 4 = 56.
+                    ms.Position = 4;
+                    BinaryReader br = new BinaryReader(ms);
+
+                    for (int i = 0; i < 13; i++)
+                        int2[i] = br.ReadInt32();
+                    version = int2[0];
+                    bpp = int2[1];
+                    size = int2[2];
+                    xWidth = int2[3];
+                    yHeight = int2[4];
+                    red_offset = int2[5];
+                    red_length = int2[6];
+                    blue_offset = int2[7];
+                    blue_length = int2[8];
+                    green_offet = int2[9];
+                    green_length = int2[10];
+                    alpha_offset = int2[11];
+                    alpha_length = int2[12];
+
+                    //数组拷贝替换有用字节
+                    rawStride = (xWidth * pf.BitsPerPixel + 7) / 8;
+                    // Bgr32 rows take width × 4 bytes, e.g. 1080 → 4320.
+                    Array.Copy(date, 56, bytes2, 0, bytes2.Length - 56);
+
+                }
+            }
+            catch (Exception e)
+            {
+                Debug.WriteLine("w1" + e.ToString());
+            }
+            Debug.WriteLine("end update");
+        }
+        public void Updata2()
+        {
+            #region 颠倒RGB为BGR
+            // Swapping bytes 0 and 2 of each pixel turns R,G,B order into the B,G,R that Bgr32
+            // expects.
+            if (red_offset == 0 && green_offet == 8 && blue_offset == 16)
+            {
+                byte bb;
+                for (int i = 0; i < bytes2.Length / 4; i++)
+                {
+                    bb = bytes2[i * 4];
+                    bytes2[i * 4] = bytes2[i * 4 + 2];
+                    bytes2[i * 4 + 2] = bb;
+                }
+            }
+            #endregion
+            Debug.WriteLine(xWidth + "-----------" + yHeight);
+            // Width stays 0 until a header is read.
+            if (xWidth == 0)
+                return;
+            bitmap = BitmapSource.Create(
+         xWidth,
+         yHeight,
+         192,
+         192,
+         pf,
+         null,
+         bytes2,
+        rawStride);
+            
+            // About 40% of pixel size: 1080 × 1920 gives 432 × 773.76.
+            w.phoneCenter.Width = xWidth * 0.4;
+            w.phoneCenter.Height = yHeight * 0.403;
+
+            w.PhoneSourceCenter.Value = bitmap;
+        }
+    }
+}
