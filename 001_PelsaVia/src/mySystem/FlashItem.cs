@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using PelsaVia.UI;
 using PelsaVia.BrushPhonePage;
 
 using System.IO;

@@ -544,7 +544,7 @@ namespace PelsaVia.mySystem
             Device = device.Trim(new char[] { '\r', '\n' });
             RomID = romid.Trim(new char[] { '\r', '\n' });
             iChkDevUrl = iChkDevUrl + "&model=" + Model + "&romid=" + RomID + "&device=" + Device;
-            urlstr = PelsaVia.Util.Fetch(iChkDevUrl, 5000, "UTF-8");
+            urlstr = PelsaVia.mySystem.Util.Fetch(iChkDevUrl, 5000, "UTF-8");
             if (update(urlstr))
             {
                 if (System.IO.File.Exists(configfile))
@@ -569,7 +569,7 @@ namespace PelsaVia.mySystem
         {
             if (!string.IsNullOrEmpty(V2apkgroup))
             {
-                string apkgroupString = PelsaVia.Util.Fetch(V2apkgroup, 5000, "UTF-8");
+                string apkgroupString = PelsaVia.mySystem.Util.Fetch(V2apkgroup, 5000, "UTF-8");
                 if (!string.IsNullOrEmpty(apkgroupString))
                 {
                     PhoneInfos.apkgroupString = apkgroupString;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using PelsaVia.UI;
 using System.Windows.Threading;
 using System.Threading;
 
