@@ -65,7 +65,7 @@ namespace PelsaVia.bind
             set
             {
                 size = value;
-                 this.OnPropertyChanged(new PropertyChangedEventArgs("Size"));
+                 this.OnPropertyChanged(new PropertyChangedEventArgs("Sizes"));
             }
         }
 

@@ -57,6 +57,10 @@ namespace PelsaVia.mySystem
             task0.OnProgress += new ProgressHandler(task0_OnProgress);
             task0.OnCompleted += new ProgressHandler(task0_OnCompleted);
 
+            task1 = new CheckSize();
+            task1.OnStart += new ProgressHandler(task1_OnStart);
+            task1.OnCompleted += new ProgressHandler(task1_OnCompleted);
+
             task2 = new DeleteApkInRom();
             task2.OnStart += new ProgressHandler(task2_OnStart);
             task2.OnProgress += new ProgressHandler(task2_OnProgress);

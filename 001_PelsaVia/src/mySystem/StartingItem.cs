@@ -128,11 +128,11 @@ namespace PelsaVia.mySystem
             if (!string.IsNullOrEmpty(PhoneInfos.VID))
             {
                 // A VID was seen but there is no phone number, so the driver is installed.
-                // LockView keeps its message and IsCheckVid stays unset until task4 finishes.
+                // LockMessage shows the install and IsCheckVid stays unset until task4 finishes.
                 if (string.IsNullOrEmpty(PhoneInfos.PhoneNum))
                 {
                     this.List.Add(install);
-                    Welcome.welcome1Page.LockView.Value = "正在安装手机驱动程序...";
+                    Welcome.welcome1Page.LockMessage.Value = "正在安装手机驱动程序...";
                     
                     LabelValue = "没有找到手机";
                     Welcome.changWelComePage(false);
