@@ -8,12 +8,9 @@ namespace PelsaVia.BrushPhonePage
     /// </summary>
     public partial class Brush5_1 : Page
     {
-        private MainWindow mainPage;
-
         public Brush5_1(MainWindow main)
         {
             InitializeComponent();
-            mainPage = main;
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -27,11 +24,6 @@ namespace PelsaVia.BrushPhonePage
             BrushPhone_Brush.stepNum.Value = @"/PelsaVia;component/image/刷机STEP1/刷机-step1-7.png";
             BrushPhone_Brush.stepLabelStr.Value = "选择你要刷机的ROM文件";
             BrushPhone_Brush.ChangePage("setp1_1");
-        }
-
-        private void Button_Click(object sender, RoutedEventArgs e)
-        {
-            mainPage.ChangePage("Welcome");
         }
     }
 }
