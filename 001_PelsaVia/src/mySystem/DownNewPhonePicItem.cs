@@ -7,29 +7,13 @@ namespace PelsaVia.mySystem
     /// </summary>
     class DownNewPhonePicItem : TaskItem
     {
-        private DownNewPhonePicAction task1 = null;
-
         public DownNewPhonePicItem()
         {
             Name = "下载机型图片";
-            task1 = new DownNewPhonePicAction();
-            task1.OnStart += new ProgressHandler(task1_OnStart);
+            DownNewPhonePicAction task1 = new DownNewPhonePicAction();
             task1.OnProgress += new ProgressHandler(UpdateProgressMessage);
-            task1.OnCompleted += new ProgressHandler(task1_OnCompleted);
+            task1.OnCompleted += new ProgressHandler(UpdateProgressMessage);
             List.Add(task1);
-        }
-
-        private void task1_OnStart(ProgressItem Sender)
-        {
-            LabelValue = "下载中...";
-        }
-
-        private void task1_OnCompleted(ProgressItem Sender)
-        {
-            if (Sender.Error)
-                LabelValue = "下载失败";
-            else
-                LabelValue = "完成";
         }
     }
 
