@@ -107,9 +107,9 @@ namespace PelsaVia.mySystem
             {
                 Directory.CreateDirectory(DstFile);
             }
-            // The trailing backslash keeps a sibling such as "out2" from passing the prefix check
+            // The trailing separator keeps a sibling such as "out2" from passing the prefix check
             // for root "out".
-            string destRoot = Path.GetFullPath(DstFile).TrimEnd('\\') + "\\";
+            string destRoot = Path.GetFullPath(DstFile + "\\");
 
             using (ZipInputStream zs = new ZipInputStream(fsSource))
             {
