@@ -206,9 +206,10 @@ namespace PelsaVia.mySystem
                 Sender.ErrorMessage = "异常------------FlashItem2.task3_OnCompleted" + ex.Message;
                 System.Diagnostics.Debug.WriteLine(Sender.ErrorMessage);
             }
-            // Extracts the package into the fresh temp folder; the flash step runs flash.bat from
-            // here.
-            UnZipClass.UnZipFile(((Download)Sender).saveToFileName, MyPath.getDataPath() + "\\FA\\temp");
+            // A downloaded package is extracted into the fresh temp folder; the flash step runs
+            // flash.bat from here. A failed download goes on to OnCompleted and the failure page.
+            if (!Sender.Error)
+                UnZipClass.UnZipFile(((Download)Sender).saveToFileName, MyPath.getDataPath() + "\\FA\\temp");
             OnCompleted(Sender);
         }
 

@@ -592,7 +592,11 @@ namespace PelsaVia.mySystem
         /// <returns></returns>
         public static bool netupdateapkhidelist()
         {
-            TaskList.Append(new DownSystemApkItem(), false);
+            // Called on a task's worker thread; TaskList.System is bound to MainWindow's listBox2.
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(delegate
+            {
+                TaskList.Append(new DownSystemApkItem(), false);
+            }));
             return true;
         }
     }

@@ -161,7 +161,6 @@ namespace PelsaVia.mySystem
         {
             if (Sender.Error)
             {
-                Sender.Completed = true;
                 GlobalVariableClass.IsCheckPhone = true;
                 BrushPhone_Resume.LockView.Value = "Hidden";
                 Complete();
