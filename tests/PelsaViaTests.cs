@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -7,6 +8,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -368,20 +371,20 @@ namespace Tests
         [Fact]
         public void ExeHoldsStartPageAndImagesAndRunsAs32Bit()
         {
-            System.Reflection.Assembly exe = typeof(PhoneInfos).Assembly;
+            Assembly exe = typeof(PhoneInfos).Assembly;
             List<string> names = new List<string>();
-            using (var r = new System.Resources.ResourceReader(exe.GetManifestResourceStream("PelsaVia.g.resources")))
-                foreach (System.Collections.DictionaryEntry e in r) names.Add(Uri.UnescapeDataString((string)e.Key));
+            using (var r = new ResourceReader(exe.GetManifestResourceStream("PelsaVia.g.resources")))
+                foreach (DictionaryEntry e in r) names.Add(Uri.UnescapeDataString((string)e.Key));
             // App.xaml's StartupUri and the pack paths the pages set, as WPF looks them up.
             foreach (string n in new[] { "mainwindow.baml", "pages/welcome1.baml", "brushphonepage/brush1_1.baml",
                 "image/刷机STEP1/刷机-step1-7.png", "image/刷机STEP3/刷机-step3-2.png", "image/刷机STEP4/刷机-step4-2.png",
                 "image/刷机STEP5/刷机-step5-2.png", "image/已连接/已链接1.png" })
                 Assert.Contains(n.ToLowerInvariant(), names);
             // SP_DEVINFO_DATA.cbSize = 28 and XLDownload.dll need a 32-bit process.
-            System.Reflection.PortableExecutableKinds kind;
-            System.Reflection.ImageFileMachine machine;
+            PortableExecutableKinds kind;
+            ImageFileMachine machine;
             exe.ManifestModule.GetPEKind(out kind, out machine);
-            Assert.NotEqual(0, (int)(kind & (System.Reflection.PortableExecutableKinds.Required32Bit | System.Reflection.PortableExecutableKinds.Preferred32Bit)));
+            Assert.NotEqual(0, (int)(kind & (PortableExecutableKinds.Required32Bit | PortableExecutableKinds.Preferred32Bit)));
         }
     }
 }
