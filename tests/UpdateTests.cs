@@ -125,6 +125,19 @@ namespace Tests
         }
 
         [Fact]
+        public void FailedMoveRestoresEveryBackedUpFile()
+        {
+            // A folder holds the first entry's name, so moving it in fails; a.txt after it is backed up already.
+            Directory.CreateDirectory("d");
+            File.WriteAllText("a.txt", "old");
+            List(@"\", "d", "new d", Sha1("new d"), "a.txt", "new", Sha1("new"));
+
+            Assert.Throws<Exception>(() => Run());
+
+            Assert.Equal("old", File.ReadAllText("a.txt"));
+        }
+
+        [Fact]
         public void EntryOutsideProgramFolderIsRefused()
         {
             List(@"\..\", "a.txt", "new", Sha1("new"));

@@ -104,10 +104,12 @@ namespace Update
             string linefeed;
             linefeed = ((char)9).ToString();
 
+            //#13 回车、#10 换行 显示为换行
             info = info.Replace("#9", linefeed);
-            info = info.Replace("#13", linefeed);
+            info = info.Replace("#13#10", Environment.NewLine);
+            info = info.Replace("#13", Environment.NewLine);
             info = info.Replace("#20", linefeed);
-            info = info.Replace("#10", linefeed);
+            info = info.Replace("#10", Environment.NewLine);
 
 
 			return info;
@@ -263,7 +265,7 @@ namespace Update
             if (OnProgress != null)
                 OnProgress(0, "读取接口信息...", 1);
 
-            string url = "http://updates.example/usb.php?vid=&pid=&ver=" + nativever;
+            string url = "https://updates.example/usb.php?vid=&pid=&ver=" + nativever;
 
             //检查是否有配置文件
             string file = Directory.GetCurrentDirectory() + @"\netconfig";
@@ -439,13 +441,15 @@ namespace Update
         /// <summary>
         /// 回滚
         /// </summary>
-        /// <param name="fromid"></param>
-        protected void rollback(downloadlist dl,int fromid)
+        /// <param name="fromid">出错的文件序号,恢复它之前的文件</param>
+        /// <param name="all">全部文件都已备份时(移动更新出错),恢复全部文件</param>
+        protected void rollback(downloadlist dl,int fromid,bool all=false)
         {
             if (OnProgress != null)
                 OnProgress(0, "出错恢复...", dl.list.Count);
             
-            for (int i = fromid - 1; i >= 0; i--)
+            string failed = "";
+            for (int i = (all ? dl.list.Count : fromid) - 1; i >= 0; i--)
             {
                 string targetpath = Directory.GetCurrentDirectory() + dl.list[i].path;
                 string targetfile = targetpath + dl.list[i].name;
@@ -463,9 +467,14 @@ namespace Update
                     {
                         File.Copy(backupfile, targetfile, true);
                     }
+                    else if (File.Exists(targetfile))
+                    {
+                        File.Delete(targetfile);//没有旧版本,删除新加的文件
+                    }
                 }
                 catch
                 {
+                    failed = failed + " " + dl.list[i].name;
                 }
 
             }
@@ -473,7 +482,8 @@ namespace Update
             if (OnProgress != null)
                 OnProgress(2, "完成",0);
 
-            throw new Exception(string.Format("移动升级文件的时候发生了错误{0}", dl.list[fromid].name));
+            throw new Exception(string.Format("移动升级文件的时候发生了错误{0}", dl.list[fromid].name)
+                + (failed == "" ? "" : ",未能恢复:" + failed));
         }
 
 
@@ -594,7 +604,7 @@ namespace Update
             int errorid = movenew(dl);
             if (errorid>=0)
             {
-                rollback(dl,errorid);
+                rollback(dl,errorid,true);
             }
         }
 
