@@ -15,6 +15,7 @@ using System.Text;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using PelsaVia.mySystem;
+using PelsaVia.thread;
 using Xunit;
 
 namespace Tests
@@ -209,12 +210,13 @@ namespace Tests
         {
             string groups = "groupcount=1;groupname1=游戏;groupid1=7;";
             replies["/apkgroup"] = Encoding.UTF8.GetBytes(groups);
-            File.WriteAllText("netconfig", "pname=中兴 V880;v2homeurl=" + url + "home;v2apkgroup=" + url + "apkgroup;");
+            File.WriteAllText("netconfig", "pname=中兴 V880;v2homeurl=" + url + "home;v2apkgroup=" + url + "apkgroup;v2flashrepot=" + url + "report;");
             File.WriteAllText("systemapk.txt", "com.android.phone");
 
             PhoneInfos.loadconfig();
             Assert.Equal("中兴 V880", PhoneInfos.Pname);
             Assert.Equal(url + "home", PhoneInfos.V2homeurl);
+            Assert.Equal(url + "report", PhoneInfos.V2flashrepot);
             Assert.Equal("com.android.phone", PhoneInfos.apkHideListString);
 
             // A later reply keeps the fields it doesn't name.
@@ -347,6 +349,16 @@ namespace Tests
             Assert.Empty(asked);
             Assert.Equal(d.MaxValue, d.Position);
             Assert.Equal(rom, File.ReadAllBytes(Path.Combine("data", "FA", "18d14e22.zip")));
+        }
+
+        [Fact]
+        public void WebPageDownloadThreadEndsOnFailedTask()
+        {
+            // The engine fails the task, since the server has no such file.
+            Thread t = new Thread(new DownLoadProgressThread(null, url + "gone.apk", "gone", Path.Combine(dir, "gone.apk")).run);
+            t.Start();
+
+            Assert.True(t.Join(20000));
         }
 
         [Fact]

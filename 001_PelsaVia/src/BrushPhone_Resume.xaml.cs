@@ -20,7 +20,8 @@ namespace PelsaVia
     {
         /// <summary>
         /// Name of the backup to restore. It is static, so every instance of this page shares one
-        /// value. It is set by the radio buttons and by a load that finds at least one backup.
+        /// value. It is set by the radio buttons and by a load, which clears it when it finds no
+        /// backup.
         /// </summary>
         public static string ResumeString = "";
         static System.Windows.Media.Animation.Storyboard LockViewStoryboard;
@@ -122,6 +123,8 @@ namespace PelsaVia
             {
                 localList.RemoveAt(0);
             }
+            // No stale or deleted name stays selected; ResumeItem refuses an empty one.
+            ResumeString = "";
             string str = DosCommandOutput.busyboxExec(
                 "ls -l /sdcard/clockworkmod/backup/"
                 , 0, true);
@@ -133,8 +136,7 @@ namespace PelsaVia
             {
                 localList.Add(new LocalSavebinding(nameList[i]));
             }
-            // The first backup is preselected. With an empty list ResumeString keeps its previous
-            // value.
+            // The first backup is preselected. With an empty list ResumeString stays empty.
             if (localList.Count > 0)
             {
                 ResumeString = localList[0].Name;

@@ -58,7 +58,7 @@ namespace PelsaVia
             int n = 1;
             // Adds (1), (2)… to the base name, before the ending from GetWebEndName, until no such
             // file is found.
-            while (MyPath.SearchFile(MyPath.getDataPath() + "\\" + fileALLNAME))
+            while (MyPath.SearchFile(MyPath.getDataPath() + "\\APK\\" + fileALLNAME))
             {
                 fileName = fileName1 + "(" + n + ")";
                 fileALLNAME = fileName + webEndName;
@@ -71,7 +71,7 @@ namespace PelsaVia
                 Debug.WriteLine("chr_Download: invalid file name " + fileALLNAME);
                 return;
             }
-            DownMission(url, fileName, MyPath.getDataPath()+"\\APK" + fileALLNAME);
+            DownMission(url, fileName, MyPath.getDataPath()+"\\APK\\" + fileALLNAME);
         }
         
         public void chr_LoadCompleted(object sender, EventArgs e)

@@ -292,6 +292,7 @@ namespace PelsaVia
             if (this.WindowState == System.Windows.WindowState.Maximized)
             {
                 this.WindowState = System.Windows.WindowState.Normal;
+                this.ResizeMode = System.Windows.ResizeMode.CanResize;//还原后可以再调整大小
             }
             else
             {

@@ -70,7 +70,7 @@ namespace PelsaVia
                 {
                     apkgroupString = Util.Fetch(PhoneInfos.V2apkgroup, 5000, "UTF-8");
 
-                    if (!String.IsNullOrEmpty(apkgroupPath))
+                    if (!String.IsNullOrEmpty(apkgroupString))
                     {
                         PhoneInfos.apkgroupString = apkgroupString;
                         if (File.Exists(apkgroupPath)) File.Delete(apkgroupPath);
@@ -98,7 +98,7 @@ namespace PelsaVia
                     }
             }
         
-            if (leftPackageList.Count > 1)
+            if (leftPackageList.Count >= 1)
             {
                 while (myApplication_1Page.appList.Count != 0)
                 {

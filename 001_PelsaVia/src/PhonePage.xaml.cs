@@ -34,13 +34,13 @@ namespace PelsaVia
                 changePhone(PhoneInfos.VID + PhoneInfos.PID);
             }
 
+            st = null;
             TimerCallback tcb = TimerTask;
             // First tick after 3 s, then every 7 s. A tick starts a capture only when none is
             // pending.
             TimerItem = new Timer(tcb, null, 3000, 7000);
 
             RefreshPhoneScreen();
-            st = null;
         }
         private void RefreshPhoneScreen()
         {
@@ -91,6 +91,7 @@ namespace PelsaVia
             if (GlobalVariableClass.IsStop)
             {
                 TimerItem.Dispose();
+                return;
             }
             if (st == null) RefreshPhoneScreen();
         }

@@ -93,6 +93,8 @@ namespace PelsaVia
                         return;
                     }
 
+                    // A link without a hash is queued with none, not with an earlier link's.
+                    urlHash = "";
                     if (strWords.Count() >= 3)
                     {
                         urlHash = strWords[2];
@@ -141,6 +143,7 @@ namespace PelsaVia
                     {
                         return;
                     }
+                    urlHash = "";
                     if (strWords.Count() >= 3)
                     {
                         urlHash = strWords[2];

@@ -171,7 +171,7 @@ namespace PelsaVia
                     int k = 1;
                     if (extension.ToLower() != ".apk")
                     {
-                        return;
+                        continue;
                     }
                     // Each file is copied to APK\temp under the first free name in the series
                     // tem.apk, tem_1.apk, tem_2.apk, ..., while packageName keeps the original

@@ -11,6 +11,8 @@ namespace PelsaVia.bind
     [ValueConversion(typeof(System.Drawing.Icon), typeof(ImageSource))]
     public class IconConverter : IValueConverter 
     {
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         #region IValueConverter 成员
 
@@ -21,6 +23,9 @@ namespace PelsaVia.bind
             Bitmap bitmap = icon.ToBitmap();
             IntPtr hBitmap = bitmap.GetHbitmap();
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            // The image source holds its own copy of the pixels.
+            DeleteObject(hBitmap);
+            bitmap.Dispose();
             return wpfBitmap;
         }
 

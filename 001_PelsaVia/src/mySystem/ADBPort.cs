@@ -40,9 +40,9 @@ namespace PelsaVia.mySystem
                 string reply;
                 IPEndPoint remoteEP = new IPEndPoint(IPAddress.Parse(adb_ip), int.Parse(adb_port));
                 Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.Connect(remoteEP);
                 try
                 {
+                    socket.Connect(remoteEP);
                     string text3 = "host:transport:" + phone_serialno;
                     // Host requests carry their length as 4 hex digits. A 6-character serial gives
                     // 15 + 6 = 21 characters, sent as "0015host:transport:...".

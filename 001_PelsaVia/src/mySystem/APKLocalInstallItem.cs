@@ -159,7 +159,11 @@ namespace PelsaVia.mySystem
 
             // An errored install keeps its file. Packages whose name contains "tem" are deleted
             // only after success.
-            if (Sender.Error) return;
+            if (Sender.Error)
+            {
+                LabelValue = "安装失败";
+                return;
+            }
             LabelValue = "安装完成";
             if (Path.GetFileNameWithoutExtension(((InstallApk)Sender).fileAllName).Contains("tem"))
             {

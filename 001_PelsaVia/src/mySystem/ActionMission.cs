@@ -37,7 +37,7 @@ namespace PelsaVia.mySystem
         {
             if (count > 0)
             {
-                count--;
+                Interlocked.Decrement(ref count);
                 return true;
             }
             else
@@ -58,7 +58,8 @@ namespace PelsaVia.mySystem
                 webrequest.ReadWriteTimeout = 5000;
                 myResponse = (HttpWebResponse)webrequest.GetResponse();  //获取网页响应结果
                 s = myResponse.GetResponseStream();
-                bitmap = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(s);
+                // A copy, so the bitmap stays usable once the stream is closed below.
+                bitmap = new System.Drawing.Bitmap(System.Drawing.Image.FromStream(s));
             }
             catch (Exception e)
             {
@@ -79,7 +80,7 @@ namespace PelsaVia.mySystem
                     myResponse.Close();
                 }
                 // Runs on both success and failure, so a failed fetch never keeps the slot.
-                count++;
+                Interlocked.Increment(ref count);
             }
         }
 
@@ -189,8 +190,8 @@ namespace PelsaVia.thread
 
         #region 任务状态定义
         /// <summary>
-        /// These values must match what XLQueryTaskInfo writes to status. The loop tests only
-        /// Success, so any other value counts as still running.
+        /// These values must match what XLQueryTaskInfo writes to status. The loop ends on Success,
+        /// Fail or Pause; any other value counts as still running.
         /// </summary>
         private enum enumTaskStatus
         {
@@ -341,6 +342,12 @@ namespace PelsaVia.thread
                             }
                             break;
                         }
+                        else if ((int)enumTaskStatus.enumTaskStatus_Fail == status || (int)enumTaskStatus.enumTaskStatus_Pause == status)
+                        {
+                            // A failed or paused task makes no more progress, so polling ends.
+                            Debug.WriteLine("下载失败  " + fileName);
+                            break;
+                        }
                         else
                         {
                             // fileSize stays 0 until the engine knows the length. No progress is
@@ -366,8 +373,8 @@ namespace PelsaVia.thread
                     
                 } while (XL_SUCCESS == iret);
 
-                // Reached after success or after a failed query. Both paths end with the task
-                // stopped and the tray switched.
+                // Reached after success, a failed or paused task, or a failed query. All paths end
+                // with the task stopped and the tray switched.
                 XLStopTask(taskId);
                 Debug.WriteLine("关闭迅雷");
 

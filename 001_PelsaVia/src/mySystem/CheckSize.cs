@@ -30,7 +30,7 @@ namespace PelsaVia.mySystem
             Position = 0;
             if (count > 0)
             {
-                count--;
+                System.Threading.Interlocked.Decrement(ref count);
                 return true;
             }
             return false;
@@ -70,7 +70,7 @@ namespace PelsaVia.mySystem
             }
             finally
             {
-                count++;
+                System.Threading.Interlocked.Increment(ref count);
             }
         }
     }

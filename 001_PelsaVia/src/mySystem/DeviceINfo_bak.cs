@@ -213,18 +213,21 @@ namespace PelsaVia.mySystem
 
         /// <summary>
         /// Scans every present device and fills a DeviceINfo_bak for each one that looks like an
-        /// Android or debug-bridge device. Any exception ends the scan silently.
+        /// Android or debug-bridge device; the last one is kept in Data. Any exception ends the
+        /// scan silently.
         /// </summary>
         public override void Execute()
         {
+            System.IntPtr pHDI = System.IntPtr.Zero;
             try
             {
                 System.Guid guid = System.Guid.Empty;
                 // With DIGCF_ALLCLASSES the class GUID is ignored, so every device class is
                 // listed. DIGCF_PRESENT limits the list to devices attached right now.
-                System.IntPtr pHDI = SetupDiGetClassDevs(ref guid, 0, System.IntPtr.Zero,  DIGCF_PRESENT | DIGCF_ALLCLASSES);
-                if (pHDI.ToInt32() == INVALID_HANDLE_VALUE)
+                pHDI = SetupDiGetClassDevs(ref guid, 0, System.IntPtr.Zero,  DIGCF_PRESENT | DIGCF_ALLCLASSES);
+                if (pHDI == (System.IntPtr)INVALID_HANDLE_VALUE)
                 {
+                    return;
                 }
 
                 SP_DEVINFO_DATA DeviceInfoData = new SP_DEVINFO_DATA();
@@ -376,15 +379,19 @@ namespace PelsaVia.mySystem
                         {
                             tDeviceINfo_bak.DeviceName = DeviceName.ToString();
                         }
+                        Data = tDeviceINfo_bak;
                     }
                 }
-
-                // The info list from SetupDiGetClassDevs must be released once enumeration is
-                // done.
-                SetupDiDestroyDeviceInfoList(pHDI);
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // The info list from SetupDiGetClassDevs must be released once enumeration is
+                // done, also when it ended with an exception.
+                if (pHDI != System.IntPtr.Zero && pHDI != (System.IntPtr)INVALID_HANDLE_VALUE)
+                    SetupDiDestroyDeviceInfoList(pHDI);
             }
         }
     }

@@ -89,7 +89,7 @@ namespace PelsaVia.mySystem
         {
             if (count > 0)
             {
-                count--;
+                Interlocked.Decrement(ref count);
                 return true;
             }
             return false;
@@ -174,6 +174,7 @@ namespace PelsaVia.mySystem
 
                 if (XL_SUCCESS != ucode) //通过断点续传失败       
                 {
+                    FErrorMessage = "";//重新下载，断点续传的错误不再适用
                     File.Delete(completeTdFileName);
                     File.Delete(completeTdCfgFileName);
 
@@ -183,6 +184,7 @@ namespace PelsaVia.mySystem
 
                 if (XL_SUCCESS != ucode)
                 {
+                    Error = true;
                     ErrorMessage = localfilename + GetErrorMessage(ucode);
                     return;
                 }
@@ -278,7 +280,7 @@ namespace PelsaVia.mySystem
             }
             finally
             {
-                count++;
+                Interlocked.Increment(ref count);
             }
         }
         [DllImport("XLDownload.dll", CharSet = CharSet.Auto)]

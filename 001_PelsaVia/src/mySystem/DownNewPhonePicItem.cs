@@ -34,7 +34,7 @@ namespace PelsaVia.mySystem
             // 没有手机，或图片已下载过，就不再下载；归还 Init 取得的下载名额
             if (string.IsNullOrEmpty(PhoneInfos.VID) || File.Exists(saveToFileName))
             {
-                count++;
+                System.Threading.Interlocked.Increment(ref count);
                 return;
             }
             base.Execute();

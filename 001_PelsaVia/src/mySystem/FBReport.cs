@@ -50,6 +50,7 @@ namespace PelsaVia.mySystem
                     myReq.Timeout = 1000;
                     myReq.ReadWriteTimeout = 10;
                     WebResponse myResp = myReq.GetResponse();
+                    myResp.Close();
 
                 }
 

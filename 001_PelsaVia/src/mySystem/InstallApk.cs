@@ -23,18 +23,20 @@ namespace PelsaVia.mySystem
             Position = 0;
             if (count > 0)
             {
-                count--;
+                Interlocked.Decrement(ref count);
                 return true;
             }
             return false;
         }
         public override void Execute()
         {
+            // Until the install thread starts, a failure here gives the slot back itself.
+            bool started = false;
             try
             {
                 if (Error)
                 {
-                    count++;
+                    Interlocked.Increment(ref count);
                     return;
                 }
 
@@ -48,7 +50,7 @@ namespace PelsaVia.mySystem
                     int sourceFileCount = 1;
                     if (fileExtension.ToLower() != ".apk")
                     {
-                        count++;
+                        Interlocked.Increment(ref count);
                         return;
                     }
                     sourceFileName = "tem";
@@ -92,6 +94,7 @@ namespace PelsaVia.mySystem
                 }
                 Thread installThread = new Thread(new ThreadStart(run));
                 installThread.Start();
+                started = true;
                 while (!this.Completed)
                 {
                     string temret = DosCommandOutput.busyboxExec(checkCommand, 0, true);
@@ -110,7 +113,7 @@ namespace PelsaVia.mySystem
                     }
                     System.Threading.Thread.Sleep(200);
                 }
-                Position = 100;
+                if (!Error) Position = 100;
 
             }
             catch (Exception ex)
@@ -119,6 +122,7 @@ namespace PelsaVia.mySystem
                 this.ErrorMessage = "异常--------InstallApk：" + ex.Message;
 
                 System.Diagnostics.Debug.WriteLine(this.ErrorMessage);
+                if (!started) Interlocked.Increment(ref count);
             }
 
         }
@@ -129,16 +133,24 @@ namespace PelsaVia.mySystem
             {
                 string retsince = DosCommandOutput.ADBExec(installCommand, 0, true);
                 System.Diagnostics.Debug.WriteLine("111111111111111111111111111111111111111111111" + retsince);
+                // adb prints Success only for an installed package; anything else is its failure text.
+                if (!retsince.Contains("Success"))
+                {
+                    this.Error = true;
+                    this.ErrorMessage = "安装失败：" + retsince.Trim();
+                }
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine("异常------------InstallApk.run" + ex.Message);
+                this.Error = true;
+                this.ErrorMessage = "异常------------InstallApk.run" + ex.Message;
+                System.Diagnostics.Debug.WriteLine(this.ErrorMessage);
             }
             finally
             {
                 //***每个apk安装后都要有执行结果
                 this.Completed = true;
-                InstallApk.count++;
+                Interlocked.Increment(ref InstallApk.count);
             }
         }
 

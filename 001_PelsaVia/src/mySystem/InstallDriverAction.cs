@@ -58,7 +58,7 @@ namespace PelsaVia.mySystem
                     keycontent = "USB\\VID_" + vid + "&PID_" + pid;
                 else
                     keycontent = "USB\\VID_" + vid + "&PID_" + pid + "&MI_" + mi;
-                keycontent.ToUpper();
+                keycontent = keycontent.ToUpper();
 
                 string newlines = devicedesc + "= USB_Install, " + keycontent;
                 System.Diagnostics.Debug.WriteLine(newlines);

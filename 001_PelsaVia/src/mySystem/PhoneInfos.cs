@@ -482,7 +482,7 @@ namespace PelsaVia.mySystem
                 V2romurl = getvalue("v2romurl", V2romurl);
                 V2flashzip = getvalue("v2flashzip", V2flashzip);
                 V2flashziphash = getvalue("v2flashziphash", V2flashziphash);
-                V2flashrepot = getvalue("vaflashrepot", V2flashrepot);
+                V2flashrepot = getvalue("v2flashrepot", V2flashrepot);
                 V2installapkreport = getvalue("v2installapkreport", V2installapkreport);
                 V2apkgroupitem = getvalue("v2apkgroupitem", V2apkgroupitem);
                 return true;
@@ -533,12 +533,12 @@ namespace PelsaVia.mySystem
 
             if (!string.IsNullOrEmpty(VID) && !string.IsNullOrEmpty(PID))
             {
-                iChkDevUrl = "http://update.example/usb.php?vid=" + VID
+                iChkDevUrl = "https://update.example/usb.php?vid=" + VID
                     + "&pid=" + PID + "&ver=" + PelsaVia.MainWindow.Edition;
             }
             else
             {
-                iChkDevUrl = "http://update.example/usb.php?vid=&pid=&ver=" + PelsaVia.MainWindow.Edition;
+                iChkDevUrl = "https://update.example/usb.php?vid=&pid=&ver=" + PelsaVia.MainWindow.Edition;
             }
             Model = model.Trim(new char[] { '\r', '\n' });
             Device = device.Trim(new char[] { '\r', '\n' });

@@ -112,7 +112,9 @@ namespace PelsaVia.mySystem
                     Sender.ErrorMessage = "异常------------FlashItem2.task3_OnCompleted" + ex.Message;
                     Debug.WriteLine(Sender.ErrorMessage);
                 }
-                UnZipClass.UnZipFile((Sender as Download).saveToFileName, MyPath.getDataPath() + "\\FA\\temp");
+                // Without a fresh temp folder nothing is extracted; OnCompleted ends the item.
+                if (!Sender.Error)
+                    UnZipClass.UnZipFile((Sender as Download).saveToFileName, MyPath.getDataPath() + "\\FA\\temp");
 
             }
             else

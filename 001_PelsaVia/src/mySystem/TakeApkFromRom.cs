@@ -34,60 +34,64 @@ namespace PelsaVia.mySystem
                 int fileCount = UnZipClass.ReadApkcount(this.TempRomPath);
                 this.MaxValue = fileCount;//进度的最大值等于apk个数
 
-                ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(this.TempRomPath));
-                string BaseDir = MyPath.getDataPath() + "\\ROM\\app";
-                string OutDir = BaseDir;
-                ZipEntry zipEntry;
-                while ((zipEntry = zipInputStream.GetNextEntry()) != null)//遍历压缩包中的文件
+                // The archive and the file being written are closed also when reading or writing
+                // fails.
+                using (ZipInputStream zipInputStream = new ZipInputStream(File.OpenRead(this.TempRomPath)))
                 {
-                    if (GlobalVariableClass.IsStop)//如果被终止
-                        break;
-
-                    string directoryName = Path.GetDirectoryName(BaseDir);
-                    string fileName = Path.GetFileName(zipEntry.Name);
-                    Directory.CreateDirectory(directoryName);
-
-                    if (fileName != string.Empty &&
-                        (((Path.GetExtension(fileName) == ".apk") || (Path.GetExtension(fileName) == ".odex")) || (fileName == "updater-script") || (fileName == "boot.img")))//只拷贝出apk、odex、updater-script和boot.img文件
+                    string BaseDir = MyPath.getDataPath() + "\\ROM\\app";
+                    string OutDir = BaseDir;
+                    ZipEntry zipEntry;
+                    while ((zipEntry = zipInputStream.GetNextEntry()) != null)//遍历压缩包中的文件
                     {
-                        if (fileName == "updater-script" || fileName == "boot.img")
-                        {
-                            OutDir = MyPath.getDataPath() + "\\ROM";//刷机包utater-script脚本写到ROM文件夹下
-                        }
-                        else
-                        {
-                            OutDir = BaseDir;//其它刷机包文件写到ROM\app文件夹下
+                        if (GlobalVariableClass.IsStop)//如果被终止
+                            break;
 
-                            if (Path.GetExtension(fileName) == ".apk")
-                            {
-                                BrushPhonePage.Brush1_1.ProgressBar1.Value += 1;//进度条加1
-                                this.Position += 1;
-                            }
-                        }
+                        string directoryName = Path.GetDirectoryName(BaseDir);
+                        string fileName = Path.GetFileName(zipEntry.Name);
+                        Directory.CreateDirectory(directoryName);
 
-                        if (!Directory.Exists(OutDir))
+                        if (fileName != string.Empty &&
+                            (((Path.GetExtension(fileName) == ".apk") || (Path.GetExtension(fileName) == ".odex")) || (fileName == "updater-script") || (fileName == "boot.img")))//只拷贝出apk、odex、updater-script和boot.img文件
                         {
-                            Directory.CreateDirectory(OutDir);
-                        }
-                        FileStream streamWriter = File.Create(OutDir + "\\" + fileName);
-                        int size = 2048;
-                        byte[] data = new byte[2048];
-                        while (true)
-                        {
-                            size = zipInputStream.Read(data, 0, data.Length);
-                            if (size > 0)
+                            if (fileName == "updater-script" || fileName == "boot.img")
                             {
-                                streamWriter.Write(data, 0, size);
+                                OutDir = MyPath.getDataPath() + "\\ROM";//刷机包utater-script脚本写到ROM文件夹下
                             }
                             else
                             {
-                                break;//跳出while循环
+                                OutDir = BaseDir;//其它刷机包文件写到ROM\app文件夹下
+
+                                if (Path.GetExtension(fileName) == ".apk")
+                                {
+                                    BrushPhonePage.Brush1_1.ProgressBar1.Value += 1;//进度条加1
+                                    this.Position += 1;
+                                }
+                            }
+
+                            if (!Directory.Exists(OutDir))
+                            {
+                                Directory.CreateDirectory(OutDir);
+                            }
+                            using (FileStream streamWriter = File.Create(OutDir + "\\" + fileName))
+                            {
+                                int size = 2048;
+                                byte[] data = new byte[2048];
+                                while (true)
+                                {
+                                    size = zipInputStream.Read(data, 0, data.Length);
+                                    if (size > 0)
+                                    {
+                                        streamWriter.Write(data, 0, size);
+                                    }
+                                    else
+                                    {
+                                        break;//跳出while循环
+                                    }
+                                }
                             }
                         }
-                        streamWriter.Close();
                     }
                 }
-                zipInputStream.Close();
 
             }
             catch (Exception exc)

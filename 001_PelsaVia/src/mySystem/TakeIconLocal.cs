@@ -20,7 +20,7 @@ namespace PelsaVia.mySystem
         public override bool Init()
         {
             if (count > 0)
-            { count--; return true; }
+            { System.Threading.Interlocked.Decrement(ref count); return true; }
             return false;
         }
         public override void Execute()
@@ -36,7 +36,8 @@ namespace PelsaVia.mySystem
 
                 String temp = DosCommandOutput.Execute("aapt.exe", "dump badging \"" + apkPath + "\"", 2000, true).Trim();
 
-                if (temp.Contains("application:"))
+                // A badging without an icon attribute leaves iconname empty: the default icon.
+                if (temp.Contains("application:") && temp.Contains("icon="))
                 {
 
                     int startIndex = temp.IndexOf("icon=") + 5 + 1;
@@ -59,9 +60,11 @@ namespace PelsaVia.mySystem
                     throw new Exception("Cannot find icon path!");
                 }
                 try{
-                zipFile = new ZipFile(filePath); bitmap=(Bitmap)Bitmap.FromStream(zipFile.GetInputStream(zipFile.FindEntry(iconname, true)));
+                // A copy, so the bitmap stays usable once the archive is closed below.
+                zipFile = new ZipFile(filePath); bitmap=new Bitmap(Bitmap.FromStream(zipFile.GetInputStream(zipFile.FindEntry(iconname, true))));
                 }catch(Exception e){
                     System.Diagnostics.Debug.WriteLine("异常--------------TakeIconLocal"+e.Message);
+                    bitmap = Util.FetchIcon("");
                 }
                 zipFile.Close();
 
@@ -78,7 +81,7 @@ namespace PelsaVia.mySystem
             }
             finally
             {
-                count++;
+                System.Threading.Interlocked.Increment(ref count);
             }
             
 

@@ -19,10 +19,12 @@ namespace PelsaVia.mySystem
         public void UpdateTask()
         {
             // Count is re-read on each pass, so tasks appended meanwhile are updated in the same
-            // pass.
-            for (int i = 0; i < Count; i++)
-                if (!this[i].Completed)
-                    this[i].Update();
+            // pass. Append, Delete and ClearComplete take the same lock, so no task is removed
+            // while the pass reads the list.
+            lock (SystemList)
+                for (int i = 0; i < Count; i++)
+                    if (!this[i].Completed)
+                        this[i].Update();
         }
 
         //
@@ -69,11 +71,14 @@ namespace PelsaVia.mySystem
         //
         public static void Delete(TaskItem o, bool UserTask = true)
         {
-            if (UserTask)
+            lock (SystemList)
             {
-                List.Remove(o);
+                if (UserTask)
+                {
+                    List.Remove(o);
+                }
+                SystemList.Remove(o);
             }
-            SystemList.Remove(o);
         }
 
         //
@@ -81,11 +86,14 @@ namespace PelsaVia.mySystem
         //
         public static void Append(TaskItem o, bool UserTask = true)
         {
-            if (UserTask)
+            lock (SystemList)
             {
-                List.Add(o);
+                if (UserTask)
+                {
+                    List.Add(o);
+                }
+                SystemList.Add(o);
             }
-            SystemList.Add(o);
         }
 
         //
@@ -103,12 +111,13 @@ namespace PelsaVia.mySystem
             TaskItem o;
 
             // Walks backward so removals don't shift entries not yet visited.
-            for (int i = SystemList.Count - 1; i >= 0; i--)
-            {
-                o = SystemList[i];
-                if (o.Completed)
-                    Delete(o, UserTask);
-            }
+            lock (SystemList)
+                for (int i = SystemList.Count - 1; i >= 0; i--)
+                {
+                    o = SystemList[i];
+                    if (o.Completed)
+                        Delete(o, UserTask);
+                }
         }
 
         //

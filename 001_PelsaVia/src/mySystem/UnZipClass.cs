@@ -20,54 +20,56 @@ namespace PelsaVia.mySystem
         public static void UnZip(string sourceFileName, string destPath)
         {
 
-            ZipInputStream s = new ZipInputStream(File.OpenRead(sourceFileName));
-            string destPath2 = destPath;
-            ZipEntry theEntry;
-
-
-            while ((theEntry = s.GetNextEntry()) != null)
+            using (ZipInputStream s = new ZipInputStream(File.OpenRead(sourceFileName)))
             {
-                string directoryName = Path.GetDirectoryName(destPath);
-                string fileName = Path.GetFileName(theEntry.Name);
-                Directory.CreateDirectory(directoryName);
-                // Parsed as (non-empty and .apk) or updater-script.
-                if (fileName != String.Empty && Path.GetExtension(fileName) == ".apk" || fileName == "updater-script")
+                string destPath2 = destPath;
+                ZipEntry theEntry;
+
+
+                while ((theEntry = s.GetNextEntry()) != null)
                 {
-                    if (Path.GetExtension(fileName) != ".apk")
+                    string directoryName = Path.GetDirectoryName(destPath);
+                    string fileName = Path.GetFileName(theEntry.Name);
+                    Directory.CreateDirectory(directoryName);
+                    // Parsed as (non-empty and .apk) or updater-script.
+                    if (fileName != String.Empty && Path.GetExtension(fileName) == ".apk" || fileName == "updater-script")
                     {
-                        // updater-script always goes to the ROM folder under the data path; apk
-                        // files go to destPath.
-                        destPath2 = MyPath.getDataPath() + @"\ROM";
-                    }
-                    else
-                    {
-                        destPath2 = destPath;
-                    }
-                    if (!Directory.Exists(destPath2))
-                    {
-                        Directory.CreateDirectory(destPath2);
-                    }
-                    FileStream streamWriter = File.Create(destPath2 + @"\" + fileName);
-                    int size = 2048;
-                    byte[] data = new byte[2048];
-                    while (true)
-                    {
-                        // Read returns 0 at the end of the current entry, not of the whole
-                        // archive.
-                        size = s.Read(data, 0, data.Length);
-                        if (size > 0)
+                        if (Path.GetExtension(fileName) != ".apk")
                         {
-                            streamWriter.Write(data, 0, size);
+                            // updater-script always goes to the ROM folder under the data path; apk
+                            // files go to destPath.
+                            destPath2 = MyPath.getDataPath() + @"\ROM";
                         }
                         else
                         {
-                            break;
+                            destPath2 = destPath;
+                        }
+                        if (!Directory.Exists(destPath2))
+                        {
+                            Directory.CreateDirectory(destPath2);
+                        }
+                        using (FileStream streamWriter = File.Create(destPath2 + @"\" + fileName))
+                        {
+                            int size = 2048;
+                            byte[] data = new byte[2048];
+                            while (true)
+                            {
+                                // Read returns 0 at the end of the current entry, not of the whole
+                                // archive.
+                                size = s.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    streamWriter.Write(data, 0, size);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
                         }
                     }
-                    streamWriter.Close();
                 }
             }
-            s.Close();
 
         }
 
@@ -78,24 +80,22 @@ namespace PelsaVia.mySystem
         public static void ZipFile(string SrcFile, string DstFile)
         {
             int size = 2048;
-            FileStream fsSource = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
-            FileStream fsTarget = new FileStream(DstFile, FileMode.Create, FileAccess.Write);
-            ZipOutputStream zs = new ZipOutputStream(fsTarget);
-
-            byte[] data = new byte[size];
-            ZipEntry ze = new ZipEntry(Path.GetFileName(SrcFile));
-            zs.PutNextEntry(ze);
-            do
+            // The streams are closed in reverse order, also after an exception. Closing zs writes
+            // the archive directory into fsTarget, so it has to happen before fsTarget is closed.
+            using (FileStream fsSource = new FileStream(SrcFile, FileMode.Open, FileAccess.Read))
+            using (FileStream fsTarget = new FileStream(DstFile, FileMode.Create, FileAccess.Write))
+            using (ZipOutputStream zs = new ZipOutputStream(fsTarget))
             {
-                size = fsSource.Read(data, 0, data.Length);
-                zs.Write(data, 0, size);
+                byte[] data = new byte[size];
+                ZipEntry ze = new ZipEntry(Path.GetFileName(SrcFile));
+                zs.PutNextEntry(ze);
+                do
+                {
+                    size = fsSource.Read(data, 0, data.Length);
+                    zs.Write(data, 0, size);
+                }
+                while (size > 0);
             }
-            while (size > 0);
-            // Closing zs writes the archive directory into fsTarget, so it has to happen before
-            // fsTarget is closed.
-            zs.Close();
-            fsTarget.Close();
-            fsSource.Close();
 
         }
         public static void UnZipFile(string SrcFile, string DstFile)

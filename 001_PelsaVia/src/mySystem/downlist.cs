@@ -78,8 +78,10 @@ namespace PelsaVia.mySystem
         //构造函数
         public DownList()
         {
-            // Every DownList instance starts its own polling thread as soon as it is constructed.
+            // Every DownList instance starts its own polling thread as soon as it is constructed,
+            // in the background so that it does not keep the process running.
             downTh = new Thread(new ThreadStart(Go));
+            downTh.IsBackground = true;
             downTh.Start();
         }
         /// <summary>
@@ -88,23 +90,30 @@ namespace PelsaVia.mySystem
         /// </summary>
         public bool AddDwonItem(DownItem downItem)
         {
-            //没有其他正在下载的任务
-            if (g_DownList.Count > 0)
+            lock (g_DownList)
             {
-                return false;
+                //没有其他正在下载的任务
+                if (g_DownList.Count > 0)
+                {
+                    return false;
+                }
+                g_DownList.Add(downItem);
+                return true;
             }
-            g_DownList.Add(downItem);
-            return true;
         }
         private void Go()
         {
-            // Each pass runs DownLoad on every item still in the list, then waits 500 ms before
-            // the next pass.
+            // Each pass runs DownLoad on every item in the list and then removes it, then waits
+            // 500 ms before the next pass. The pass walks a copy, so an item added meanwhile waits
+            // for the next pass.
             while (true)
             {
-                foreach (DownItem item in this)
+                DownItem[] items;
+                lock (this) items = ToArray();
+                foreach (DownItem item in items)
                 {
                     DownLoad(item);
+                    lock (this) Remove(item);
                 }
                 Thread.Sleep(500);
             }
@@ -112,7 +121,7 @@ namespace PelsaVia.mySystem
         //同步下载
         private void DownLoad(DownItem downItem)
         {
-            string fileName =string.Empty;
+            string fileName = downItem.FileAllName;
             string fileNameNoExt = string.Empty;
             String url = downItem.Url;
             string reUrlStr = string.Empty;
@@ -160,8 +169,8 @@ namespace PelsaVia.mySystem
 
             UInt64 lFileSize = 0;
             UInt64 lRecvSize = 0;
-            // The loop ends either on the finished status, which marks the item Completed, or on a
-            // failed query; the task is stopped on both paths.
+            // The loop ends on the finished status, which marks the item Completed, on a failed or
+            // paused task, or on a failed query; the task is stopped on all paths.
             do
             {
                 //暂停下载
@@ -179,6 +188,12 @@ namespace PelsaVia.mySystem
                     {
                         Debug.WriteLine(fileNameNoExt + "------下载完成------");
                         downItem.Completed = true;
+                        break;
+                    }
+                    else if (12 == status || 10 == status)
+                    {
+                        // A failed or paused task makes no more progress.
+                        Debug.WriteLine(fileNameNoExt + "------下载失败------");
                         break;
                     }
                     else

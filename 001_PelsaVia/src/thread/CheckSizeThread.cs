@@ -48,8 +48,9 @@ namespace PelsaVia.thread
             {
                 if (GlobalVariableClass.IsStop == true)//停止线程
                 {
-                    // Dispose stops further ticks, but this tick still goes on to the size check.
+                    // Dispose stops further ticks, and this tick ends here.
                     this.t.Dispose();//停止运行
+                    return;
                 }
 
                 string checkSizer = DosCommandOutput.busyboxExec("ls -l " + filePath + fileName + "");
@@ -59,26 +60,28 @@ namespace PelsaVia.thread
                 Debug.WriteLine("rrrrrrrrrrrrrrr"+nSize);
 
                 Debug.WriteLine(this.taskName + "---------安装大小----------" + checkSizer);
-                if (updataEvent != null && nSize != "" && Regex.IsMatch(nSize, @"\d+"))
+                // Ticks may overlap, so the handler is read once for this tick.
+                UpdataHandler handler = updataEvent;
+                if (handler != null && nSize != "" && Regex.IsMatch(nSize, @"\d+"))
                 {
                     // Both sizes are parsed as numbers on every tick. For example 512 of 2048
                     // gives 25.
                     double ss = (Double.Parse(nSize) * 100) / Double.Parse(this.fileSize);
                     if (ss != 0)
                     {
-                        updataEvent(Math.Round(ss, 2), "正在安装  " + taskName);
+                        handler(Math.Round(ss, 2), "正在安装  " + taskName);
                     }
                     // Anything from 99.5 up rounds to 100 and counts as done.
                     if ((int)(Math.Round(ss)) == 100)
                     {
-                        if (updataEvent != null)
+                        // Only the tick that takes the handler away reports completion, so it is
+                        // reported once; a later tick finds no handler and reports nothing more.
+                        handler = Interlocked.Exchange(ref this.updataEvent, null);
+                        if (handler != null)
                         {
-                            updataEvent(100, "安装完成  " + taskName);
+                            handler(100, "安装完成  " + taskName);
                         }
                         this.t.Dispose();//停止运行
-                        // A tick already in flight then fails the updataEvent != null test and
-                        // reports nothing more.
-                        this.updataEvent = null;
                     }
                     Debug.WriteLine(this.taskName + "---------安装进度----------" + (int)(Math.Round(ss)));
                 }

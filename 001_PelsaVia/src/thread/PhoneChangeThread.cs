@@ -52,19 +52,21 @@ namespace PelsaVia.thread
         public void Updata()
         {
             Debug.WriteLine("begin update");
+            Socket sk = null;
             try
             {
                 if (!(DosCommandOutput.ADBExec("get-serialno", 0, true)).StartsWith("un"))
                 {
                     Debug.WriteLine("333");
                     IPEndPoint ip = new IPEndPoint(IPAddress.Parse("127.0.0.1"), int.Parse("5037"));
-                    Socket sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    sk = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     sk.Connect(ip);
                     // Requests carry their length as four hex digits: "framebuffer:" is 12
-                    // characters, 0x000C; "001F" (31) fits "host:transport:" plus a 16-character
-                    // serial.
+                    // characters, 0x000C; "host:transport:" is followed by the serial, of any
+                    // length, e.g. 0x001F for a 16-character serial.
                     string str = "000Cframebuffer:";
-                    string str2 = "001Fhost:transport:" + DosCommandOutput.ADBExec("get-serialno", 0, true).Trim("\n\r".ToCharArray());
+                    string str2 = "host:transport:" + DosCommandOutput.ADBExec("get-serialno", 0, true).Trim("\n\r".ToCharArray());
+                    str2 = string.Format("{0:X4}{1}", str2.Length, str2);
                     byte[] date = new byte[8388608];
                     sk.Send(Encoding.Default.GetBytes(str2), str2.Length, SocketFlags.None);
                     int len;
@@ -121,6 +123,11 @@ namespace PelsaVia.thread
             catch (Exception e)
             {
                 Debug.WriteLine("w1" + e.ToString());
+            }
+            finally
+            {
+                // Closed also when the connection to the adb server fails.
+                if (sk != null) sk.Close();
             }
             Debug.WriteLine("end update");
         }

@@ -80,6 +80,11 @@ namespace PelsaVia.thread
 
 
         private string fileName;
+        /// <summary>
+        /// Set when the upload failed or was stopped before the whole file was sent; read it when
+        /// SendRomCompleteEvent fires.
+        /// </summary>
+        public bool Error = false;
         public SendRomThread(string fName)
         {
             fileName = fName;
@@ -126,9 +131,10 @@ namespace PelsaVia.thread
             byte[] buff = new byte[buffLength];
             int contentLen;
             FileStream fs = fileInfo.OpenRead();
+            Stream strm = null;
             try
             {
-                Stream strm = reqFTP.GetRequestStream();
+                strm = reqFTP.GetRequestStream();
 
                 // Copies in 2048-byte chunks until Read returns 0. An empty file sends nothing but
                 // still fires completion.
@@ -136,8 +142,8 @@ namespace PelsaVia.thread
                 Debug.WriteLine(contentLen.ToString());
                 while (contentLen != 0)
                 {
-                    // A stop request ends the loop early, and the complete handler below still
-                    // runs.
+                    // A stop request ends the loop early; the complete handler below still runs,
+                    // with Error set.
                     if (GlobalVariableClass.IsStop) break;
                     strm.Write(buff, 0, contentLen);
                     iLeng += contentLen;
@@ -159,17 +165,23 @@ namespace PelsaVia.thread
                 }
                 
 
-                // Completion fires before the streams are closed. An exception skips it and is
-                // only logged.
-                if (completeHandler != null) completeHandler();
+                // The upload is whole only once the stream is closed and the server has answered.
                 strm.Close();
-                fs.Close();
-                
+                reqFTP.GetResponse().Close();
+                Error = iLeng < fileInfo.Length;
             }
             catch (Exception ex)
             {
+                Error = true;
                 Debug.WriteLine(ex.ToString());
             }
+            finally
+            {
+                if (strm != null) strm.Close();
+                fs.Close();
+            }
+            // Completion fires once the transfer has ended, whether or not it failed.
+            if (completeHandler != null) completeHandler();
         }
     }
 }
