@@ -34,6 +34,8 @@ namespace PelsaVia
                 changePhone(PhoneInfos.VID + PhoneInfos.PID);
             }
 
+            // A capture that never reported back is forgotten here, before the new capture sets
+            // its own marker.
             st = null;
             TimerCallback tcb = TimerTask;
             // First tick after 3 s, then every 7 s. A tick starts a capture only when none is
