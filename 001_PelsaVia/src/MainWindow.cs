@@ -58,7 +58,7 @@ namespace PelsaVia
         [DllImport("XLDownload.dll", CharSet = CharSet.Auto,CallingConvention=CallingConvention.StdCall)]
         public static extern bool XLInitDownloadEngine();
 
-        private bool aa = false;
+        private bool taskListToggled = false;
         public MainWindow()
         {
             this.InitializeComponent();
@@ -498,9 +498,9 @@ namespace PelsaVia
         {
             // Each row's DataContext is its TaskItem, which is killed before it is removed. Both
             // task lists share this handler.
-            TaskItem pp = (TaskItem)((Button)sender).DataContext;
-            pp.Kill();
-            PelsaVia.mySystem.TaskList.Delete(pp, true);
+            TaskItem taskItem = (TaskItem)((Button)sender).DataContext;
+            taskItem.Kill();
+            PelsaVia.mySystem.TaskList.Delete(taskItem, true);
         }
 
         public delegate void UpdateUIDelegate(FuFromBinding app);
@@ -564,24 +564,24 @@ namespace PelsaVia
         }
 
         /// <summary>
-        /// The Canvas MouseDown bubbles up to here. aa, set by progressBarLabel_MouseDown, stops
+        /// The Canvas MouseDown bubbles up to here. taskListToggled, set by progressBarLabel_MouseDown, stops
         /// this handler from hiding the panel that was just toggled, and is then cleared for the
         /// next click.
         /// </summary>
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (!aa)
+            if (!taskListToggled)
             {
                 taskListBox.Visibility = System.Windows.Visibility.Hidden;
             }
-            aa = false;
+            taskListToggled = false;
         }
 
         private void progressBarLabel_MouseDown(object sender, MouseButtonEventArgs e)
         {
 
             // Must be set before the event bubbles up to Window_MouseDown.
-            aa = true;
+            taskListToggled = true;
             if (taskListBox.Visibility == System.Windows.Visibility.Hidden)
             {
                 taskListBox.Visibility = System.Windows.Visibility.Visible;
