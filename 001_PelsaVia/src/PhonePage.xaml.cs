@@ -36,7 +36,7 @@ namespace PelsaVia
 
             // A capture that never reported back is forgotten here, before the new capture sets
             // its own marker.
-            st = null;
+            screenshot = null;
             TimerCallback tcb = TimerTask;
             // First tick after 3 s, then every 7 s. A tick starts a capture only when none is
             // pending.
@@ -46,15 +46,15 @@ namespace PelsaVia
         }
         private void RefreshPhoneScreen()
         {
-            // A non-null st marks a capture in progress, so captures never overlap.
-            if (st == null)
+            // A non-null screenshot marks a capture in progress, so captures never overlap.
+            if (screenshot == null)
             {
-                st = new ADBScreenshot(phoneCenter.Dispatcher, ref texture_buffer);
-                st.OnRefresh += OnRefresh;
-                st.start();
+                screenshot = new ADBScreenshot(phoneCenter.Dispatcher, ref texture_buffer);
+                screenshot.OnRefresh += OnRefresh;
+                screenshot.start();
             }
         }
-        ADBScreenshot st = null;
+        ADBScreenshot screenshot = null;
         /// <summary>
         /// The frame is shown scaled: a 1080x1920 frame becomes 432 x 773.76.
         /// </summary>
@@ -80,7 +80,7 @@ namespace PelsaVia
             {
                 // Cleared whether or not decoding succeeded, so the next timer tick can start
                 // another capture.
-                st = null;
+                screenshot = null;
             }
         }
 
@@ -95,7 +95,7 @@ namespace PelsaVia
                 TimerItem.Dispose();
                 return;
             }
-            if (st == null) RefreshPhoneScreen();
+            if (screenshot == null) RefreshPhoneScreen();
         }
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
@@ -131,10 +131,10 @@ namespace PelsaVia
                     // still blank, and only if the local frame image exists.
                     if ((name.ToLower() == "0bb40c86") && string.IsNullOrWhiteSpace(PhoneInfos.Model) && File.Exists(destFile))
                     {
-                        string str = DosCommandOutput.ADBShell("getprop ro.product.model", 0, true);
+                        string model = DosCommandOutput.ADBShell("getprop ro.product.model", 0, true);
                         // The trim strips the CR/LF that adb adds around the output, so the model
                         // check below matches.
-                        PhoneInfos.Model = str.Trim(new char[] { '\r', '\n' });
+                        PhoneInfos.Model = model.Trim(new char[] { '\r', '\n' });
                     }
                     if (!string.IsNullOrWhiteSpace(PhoneInfos.Model) && (PhoneInfos.Model.IndexOf("HTC Sensation XE") >= 0) && File.Exists(destFile))
                     {
@@ -145,7 +145,7 @@ namespace PelsaVia
                         // This call only probes for the resource. A missing frame for this name
                         // throws, and the catch then looks for a file of that name in data\image,
                         // or clears the picture.
-                        System.Windows.Resources.StreamResourceInfo sriVideo_Full =
+                        System.Windows.Resources.StreamResourceInfo frameResource =
                              Application.GetResourceStream(new Uri(@"image/机型框/" + name + @".png", UriKind.Relative));
                         PhoneSource.Value = "/PelsaVia;component/image/机型框/" + name + ".png";
                     }
