@@ -51,27 +51,27 @@ namespace PelsaVia
         {
             Debug.WriteLine("chr_Download:" + e.Url.ToString());
             string url = e.Url.ToString();
-            string fileName1 = Util.GetWebFileName(url);
-            string fileName = fileName1;
-            string fileALLNAME = Util.GetWebFileAllName(url);
+            string baseName = Util.GetWebFileName(url);
+            string fileName = baseName;
+            string fileAllName = Util.GetWebFileAllName(url);
             string webEndName = Util.GetWebEndName(url);
             int n = 1;
             // Adds (1), (2)… to the base name, before the ending from GetWebEndName, until no such
             // file is found.
-            while (MyPath.SearchFile(MyPath.getDataPath() + "\\APK\\" + fileALLNAME))
+            while (MyPath.SearchFile(MyPath.getDataPath() + "\\APK\\" + fileAllName))
             {
-                fileName = fileName1 + "(" + n + ")";
-                fileALLNAME = fileName + webEndName;
+                fileName = baseName + "(" + n + ")";
+                fileAllName = fileName + webEndName;
                 n++;
             }
             // Checked after renaming, so the final name is tested. A bad name drops the download
             // with only a log line.
-            if (string.IsNullOrEmpty(fileALLNAME) || fileALLNAME.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            if (string.IsNullOrEmpty(fileAllName) || fileAllName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
-                Debug.WriteLine("chr_Download: invalid file name " + fileALLNAME);
+                Debug.WriteLine("chr_Download: invalid file name " + fileAllName);
                 return;
             }
-            DownMission(url, fileName, MyPath.getDataPath()+"\\APK\\" + fileALLNAME);
+            DownMission(url, fileName, MyPath.getDataPath()+"\\APK\\" + fileAllName);
         }
         
         public void chr_LoadCompleted(object sender, EventArgs e)
