@@ -66,10 +66,10 @@ namespace PelsaVia
         private void Label_NameMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             LocalSavebinding local = ((Label)sender).DataContext as LocalSavebinding;
-            string str = Util.GetBackupReadme(local.Name);
+            string readme = Util.GetBackupReadme(local.Name);
             // Blank readme text leaves the current message in place.
-            if (!string.IsNullOrWhiteSpace(str))
-                LabelValue.Value = str;
+            if (!string.IsNullOrWhiteSpace(readme))
+                LabelValue.Value = readme;
         }
 
 

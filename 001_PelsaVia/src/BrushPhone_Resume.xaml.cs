@@ -34,20 +34,20 @@ namespace PelsaVia
 
             this.listBox1.ItemsSource = localList;
 
-            System.Windows.Media.Animation.DoubleAnimation db = new System.Windows.Media.Animation.DoubleAnimation();
-            db.Name = "fan";
-            db.From = 0;
-            db.To = 359;
-            db.Duration = new Duration(TimeSpan.FromSeconds(0.8));
+            System.Windows.Media.Animation.DoubleAnimation animation = new System.Windows.Media.Animation.DoubleAnimation();
+            animation.Name = "fan";
+            animation.From = 0;
+            animation.To = 359;
+            animation.Duration = new Duration(TimeSpan.FromSeconds(0.8));
 
 
-            db.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
+            animation.RepeatBehavior = System.Windows.Media.Animation.RepeatBehavior.Forever;
             LockViewStoryboard = new System.Windows.Media.Animation.Storyboard();
-            LockViewStoryboard.Children.Add(db);
+            LockViewStoryboard.Children.Add(animation);
             // The property path below expects image1's RenderTransform to be a RotateTransform,
             // which the XAML declares. Changing that transform breaks the spin.
             System.Windows.Media.Animation.Storyboard.SetTargetName(this.image1, "fan");
-            System.Windows.Media.Animation.Storyboard.SetTargetProperty(db, new PropertyPath("(UIElement.RenderTransform).(RotateTransform.Angle)"));
+            System.Windows.Media.Animation.Storyboard.SetTargetProperty(animation, new PropertyPath("(UIElement.RenderTransform).(RotateTransform.Angle)"));
 
             // The angle runs from 0 to 359 every 0.8 s and repeats forever, so the spinner turns
             // continuously from construction on.
@@ -64,24 +64,24 @@ namespace PelsaVia
 
         private void Label_NameMouseUp(object sender, MouseButtonEventArgs e)
         {
-            LocalSavebinding bi = (LocalSavebinding)((Label)sender).DataContext;
+            LocalSavebinding backup = (LocalSavebinding)((Label)sender).DataContext;
 
-            string readme = Util.GetBackupReadme(bi.Name);
+            string readme = Util.GetBackupReadme(backup.Name);
             if (!string.IsNullOrWhiteSpace(readme))
                 LabelValue.Value  = readme;
         }
 
         private void Label_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            LocalSavebinding bi = (LocalSavebinding)((Label)sender).DataContext;
+            LocalSavebinding backup = (LocalSavebinding)((Label)sender).DataContext;
 
             // The entry is removed and deleted on the phone only when the dialog returns true.
             // Cancel or close leaves everything as it was.
-            DeletBackupWindow db = new DeletBackupWindow(bi.Name);
+            DeletBackupWindow db = new DeletBackupWindow(backup.Name);
             if (true == db.ShowDialog())
             {
-                localList.Remove(bi);
-                mySystem.Util.DeleteBackup(bi.Name);
+                localList.Remove(backup);
+                mySystem.Util.DeleteBackup(backup.Name);
                 // The list is rebuilt from the phone's listing after the delete, so the rows match
                 // what remains on the device.
                 this.Page_Loaded(null, null);
@@ -94,8 +94,8 @@ namespace PelsaVia
 
         private void RadioButton_Click(object sender, RoutedEventArgs e)
         {
-            LocalSavebinding bi = (LocalSavebinding)((RadioButton)sender).DataContext;
-            ResumeString=bi.Name;
+            LocalSavebinding backup = (LocalSavebinding)((RadioButton)sender).DataContext;
+            ResumeString=backup.Name;
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -125,10 +125,10 @@ namespace PelsaVia
             }
             // No stale or deleted name stays selected; ResumeItem refuses an empty one.
             ResumeString = "";
-            string str = DosCommandOutput.busyboxExec(
+            string listing = DosCommandOutput.busyboxExec(
                 "ls -l /sdcard/clockworkmod/backup/"
                 , 0, true);
-            List<string> nameList = MatchString.MatchBackuoList(str);
+            List<string> nameList = MatchString.MatchBackuoList(listing);
             // With no parsed names the list stays empty and the hint text is not reset.
             if (nameList == null) return;
 
