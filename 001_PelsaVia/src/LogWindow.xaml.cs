@@ -18,14 +18,14 @@ namespace PelsaVia
             if (e.WidthChanged)
             {
                 var gv = listView1.View as GridView;
-                double value = 0;
+                double otherWidth = 0;
                 for (int i = 0; i < gv.Columns.Count; i++)
                 {
                     if (i != 1)
-                        value += gv.Columns[i].Width;
+                        otherWidth += gv.Columns[i].Width;
                 }
-                double value2 = listView1.ActualWidth - value;
-                gv.Columns[1].Width = value2-10;
+                double restWidth = listView1.ActualWidth - otherWidth;
+                gv.Columns[1].Width = restWidth-10;
             }
         }
 
