@@ -82,11 +82,11 @@ namespace PelsaVia
 
             if (apkgroupString != "")
             {
-                string num = MatchString.getValue(apkgroupString, "groupcount");
-                if (num == "") return;
-                int nums = Convert.ToInt32(num);
-                if (leftPackageList.Count != nums)
-                    for (int i = 1; i <= nums; i++)
+                string groupCountText = MatchString.getValue(apkgroupString, "groupcount");
+                if (groupCountText == "") return;
+                int groupCount = Convert.ToInt32(groupCountText);
+                if (leftPackageList.Count != groupCount)
+                    for (int i = 1; i <= groupCount; i++)
                     {
                         String groupname = MatchString.getValue(apkgroupString, "groupname" + i);
                         string groupid = MatchString.getValue(apkgroupString, "groupid" + i);
