@@ -66,12 +66,12 @@ namespace PelsaVia
         /// Set by a row click that deselects an item just before the header box is unchecked, so
         /// the Unchecked handler then clears only that row instead of every row.
         /// </summary>
-        Boolean isSecond = false;
+        Boolean rowJustDeselected = false;
         private void chkSelectAll_checked(object sender, RoutedEventArgs e)
         {
             // Reset here too, because when the header is already unchecked, setting it false again
             // raises no Unchecked event and the flag would otherwise linger until the next check.
-            isSecond = false;
+            rowJustDeselected = false;
             if (listView1.Items.Count < 1)
                 return;
             foreach (ApplicationBinding app in appList)
@@ -82,9 +82,9 @@ namespace PelsaVia
         }
         private void chkSelectAll_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (isSecond)
+            if (rowJustDeselected)
             {
-                isSecond = false;
+                rowJustDeselected = false;
                 return;
             }
             if (listView1.Items.Count < 1)
@@ -128,13 +128,12 @@ namespace PelsaVia
                 if (app.IsSelected==true)
                 {
                     string url = app.ItemdLaddr;
-                    String s = app.Name;
-                    String n = s;
+                    String appName = app.Name;
                     String fileName = mySystem.Util.GetWebFileAllName(url);
                     string type = ".apk";
                     // The saved file is always named after the app, e.g. Name "Foo" becomes
                     // APK\Foo.apk under the data path.
-                    fileName = s + type;
+                    fileName = appName + type;
                     TaskList.Append(new ApkDownloadItem(app.ItemIcon, url,
                         app.Name, MyPath.getDataPath() + "\\APK\\" + fileName, ""), true);
                 }
@@ -154,18 +153,18 @@ namespace PelsaVia
         }
         public void FindFile(string dirPath)
         {
-            DirectoryInfo dt = new DirectoryInfo(dirPath);
+            DirectoryInfo dir = new DirectoryInfo(dirPath);
             try
             {
                 // Any exception ends the scan for the remaining files and only reaches debug
                 // output.
-                FileInfo[] files = dt.GetFiles("*.apk");
+                FileInfo[] files = dir.GetFiles("*.apk");
 
                 foreach (FileInfo fileInfo in files)
                 {
-                    string name = Path.GetFileNameWithoutExtension(dt + "\\" + fileInfo.ToString());
+                    string name = Path.GetFileNameWithoutExtension(dir + "\\" + fileInfo.ToString());
                     string packageName = name;//应用名
-                    string path = dt + "\\" + fileInfo.ToString();//路径
+                    string path = dir + "\\" + fileInfo.ToString();//路径
                     String fileNameNoExt = name;
                     string extension = System.IO.Path.GetExtension(path);//扩展名
                     int k = 1;
@@ -191,7 +190,7 @@ namespace PelsaVia
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(path));
                     }
-                    File.Copy(dt + "\\" + fileInfo.ToString(), path, true);
+                    File.Copy(dir + "\\" + fileInfo.ToString(), path, true);
                     TaskList.Append(new APKLocalInstallItem(path, packageName), true);
                 
                 }
@@ -218,7 +217,7 @@ namespace PelsaVia
                     {
                         // Must be set before the header is cleared, since the Unchecked handler
                         // runs inside that assignment.
-                        isSecond = true;
+                        rowJustDeselected = true;
                         checkboxAll.Value = false;
                     }
                 }
