@@ -66,7 +66,7 @@ namespace PelsaVia
         public void chr_Download(object sender, UrlEventArgs e)
         {
             Debug.WriteLine("chr_Download:" + e.Url.ToString());
-            string s = e.Url;
+            string link = e.Url;
             string[] strWords;
             string fileName = "";
             try
@@ -74,7 +74,7 @@ namespace PelsaVia
                 // The marker "%23" is '#'. "u%23name=N%23hash=H" gives [u, N, H], and a fourth
                 // piece keeps any rest. Empty pieces are dropped, so in "u%23name=%23hash=H" H
                 // moves to index 1 and is read as the name.
-                strWords = s.Split("%23name=,%23hash=".Split(','), 4, StringSplitOptions.RemoveEmptyEntries);
+                strWords = link.Split("%23name=,%23hash=".Split(','), 4, StringSplitOptions.RemoveEmptyEntries);
                 //名称不显示不做操作
                 if (strWords.Count() >= 2)
                 {
@@ -125,13 +125,13 @@ namespace PelsaVia
 
         public void chr_OpenExternalLinkEventHandler(object sender, OpenExternalLinkEventArgs e)
         {
-            string s = e.Url;
+            string link = e.Url;
             string[] strWords;
             string fileName = "";
             try
             {
                 // External links carry a literal '#', unlike the "%23" form in chr_Download.
-                strWords = s.Split("#name=,#hash=".Split(','), 4, StringSplitOptions.RemoveEmptyEntries);
+                strWords = link.Split("#name=,#hash=".Split(','), 4, StringSplitOptions.RemoveEmptyEntries);
                 //名称不显示不做操作
                 if (strWords.Count() >= 2)
                 {
