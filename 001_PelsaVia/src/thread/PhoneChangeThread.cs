@@ -16,9 +16,9 @@ namespace PelsaVia.thread
     /// </summary>
     internal class PhoneChangeThread : MyThread
     {
-        private PhonePage w;
+        private PhonePage phonePage;
         private static BitmapSource bitmap;
-        private byte[] bytes2;
+        private byte[] pixels;
         private int version;
         private int bpp;
         private int size;
@@ -34,11 +34,11 @@ namespace PelsaVia.thread
         private int alpha_length;
         private PixelFormat pf = PixelFormats.Bgr32;
         private int rawStride;
-        public PhoneChangeThread(PhonePage wel)
+        public PhoneChangeThread(PhonePage page)
         {
-            this.w = wel;
+            this.phonePage = page;
             // 8388608 = 8 × 1024 × 1024; frame data past 8 MiB is not read.
-            bytes2 = new byte[8388608];
+            pixels = new byte[8388608];
         }
         public override void run()
         {
@@ -46,7 +46,7 @@ namespace PelsaVia.thread
 
             Updata();
             // WPF controls are touched only in Updata2, so it runs on the UI dispatcher.
-            w.phoneCenter.Dispatcher.Invoke(DispatcherPriority.SystemIdle, new Action(Updata2));
+            phonePage.phoneCenter.Dispatcher.Invoke(DispatcherPriority.SystemIdle, new Action(Updata2));
             Debug.WriteLine("1111");
         }
         public void Updata()
@@ -64,59 +64,59 @@ namespace PelsaVia.thread
                     // Requests carry their length as four hex digits: "framebuffer:" is 12
                     // characters, 0x000C; "host:transport:" is followed by the serial, of any
                     // length, e.g. 0x001F for a 16-character serial.
-                    string str = "000Cframebuffer:";
-                    string str2 = "host:transport:" + DosCommandOutput.ADBExec("get-serialno", 0, true).Trim("\n\r".ToCharArray());
-                    str2 = string.Format("{0:X4}{1}", str2.Length, str2);
-                    byte[] date = new byte[8388608];
-                    sk.Send(Encoding.Default.GetBytes(str2), str2.Length, SocketFlags.None);
+                    string framebufferRequest = "000Cframebuffer:";
+                    string transportRequest = "host:transport:" + DosCommandOutput.ADBExec("get-serialno", 0, true).Trim("\n\r".ToCharArray());
+                    transportRequest = string.Format("{0:X4}{1}", transportRequest.Length, transportRequest);
+                    byte[] buffer = new byte[8388608];
+                    sk.Send(Encoding.Default.GetBytes(transportRequest), transportRequest.Length, SocketFlags.None);
                     int len;
                     try
                     {
-                        len = sk.Receive(date, date.Length, SocketFlags.None);
+                        len = sk.Receive(buffer, buffer.Length, SocketFlags.None);
                     }
                     catch (Exception e)
                     {
                         Debug.WriteLine("w3" + e.Message);
                     }
-                    string str1 = Encoding.Default.GetString(date);
+                    string transportReply = Encoding.Default.GetString(buffer);
 
 
-                    sk.Send(Encoding.Default.GetBytes(str), str.Length, SocketFlags.None);
+                    sk.Send(Encoding.Default.GetBytes(framebufferRequest), framebufferRequest.Length, SocketFlags.None);
                     int offset = 0;
                     do
                     {
                         // Reads until the server closes, at most 1 MiB per call; a full buffer
                         // gives count 0 and ends the loop.
-                        len = sk.Receive(date, offset, Math.Min(1048576, date.Length - offset), SocketFlags.None);
+                        len = sk.Receive(buffer, offset, Math.Min(1048576, buffer.Length - offset), SocketFlags.None);
                         offset += len;
                     } while (len > 0);
 
-                    int[] int2 = new int[13];
-                    MemoryStream ms = new MemoryStream(date);
+                    int[] header = new int[13];
+                    MemoryStream ms = new MemoryStream(buffer);
                     // After a 4-byte status come 13 ints, so pixels start at 4 + 13 × 4 = 56.
                     ms.Position = 4;
                     BinaryReader br = new BinaryReader(ms);
 
                     for (int i = 0; i < 13; i++)
-                        int2[i] = br.ReadInt32();
-                    version = int2[0];
-                    bpp = int2[1];
-                    size = int2[2];
-                    xWidth = int2[3];
-                    yHeight = int2[4];
-                    red_offset = int2[5];
-                    red_length = int2[6];
-                    blue_offset = int2[7];
-                    blue_length = int2[8];
-                    green_offet = int2[9];
-                    green_length = int2[10];
-                    alpha_offset = int2[11];
-                    alpha_length = int2[12];
+                        header[i] = br.ReadInt32();
+                    version = header[0];
+                    bpp = header[1];
+                    size = header[2];
+                    xWidth = header[3];
+                    yHeight = header[4];
+                    red_offset = header[5];
+                    red_length = header[6];
+                    blue_offset = header[7];
+                    blue_length = header[8];
+                    green_offet = header[9];
+                    green_length = header[10];
+                    alpha_offset = header[11];
+                    alpha_length = header[12];
 
                     //数组拷贝替换有用字节
                     rawStride = (xWidth * pf.BitsPerPixel + 7) / 8;
                     // Bgr32 rows take width × 4 bytes, e.g. 1080 → 4320.
-                    Array.Copy(date, 56, bytes2, 0, bytes2.Length - 56);
+                    Array.Copy(buffer, 56, pixels, 0, pixels.Length - 56);
 
                 }
             }
@@ -138,12 +138,12 @@ namespace PelsaVia.thread
             // expects.
             if (red_offset == 0 && green_offet == 8 && blue_offset == 16)
             {
-                byte bb;
-                for (int i = 0; i < bytes2.Length / 4; i++)
+                byte red;
+                for (int i = 0; i < pixels.Length / 4; i++)
                 {
-                    bb = bytes2[i * 4];
-                    bytes2[i * 4] = bytes2[i * 4 + 2];
-                    bytes2[i * 4 + 2] = bb;
+                    red = pixels[i * 4];
+                    pixels[i * 4] = pixels[i * 4 + 2];
+                    pixels[i * 4 + 2] = red;
                 }
             }
             #endregion
@@ -158,14 +158,14 @@ namespace PelsaVia.thread
          192,
          pf,
          null,
-         bytes2,
+         pixels,
         rawStride);
             
             // About 40% of pixel size: 1080 × 1920 gives 432 × 773.76.
-            w.phoneCenter.Width = xWidth * 0.4;
-            w.phoneCenter.Height = yHeight * 0.403;
+            phonePage.phoneCenter.Width = xWidth * 0.4;
+            phonePage.phoneCenter.Height = yHeight * 0.403;
 
-            w.PhoneSourceCenter.Value = bitmap;
+            phonePage.PhoneSourceCenter.Value = bitmap;
         }
     }
 }
