@@ -37,12 +37,12 @@ namespace PelsaVia.thread
             // run returns at once. Ticks run on thread-pool threads, so updataEvent handlers are
             // called off the UI thread.
             t = new System.Timers.Timer(500);//默认每半秒检测一次安装情况
-            t.Elapsed += new ElapsedEventHandler(theout);
+            t.Elapsed += new ElapsedEventHandler(CheckSize);
             t.AutoReset = true;//是否重复执行 
             t.Enabled = true;//是否执行
         }
 
-        public void theout(object source, ElapsedEventArgs e)
+        public void CheckSize(object source, ElapsedEventArgs e)
         {
             try
             {
@@ -53,26 +53,26 @@ namespace PelsaVia.thread
                     return;
                 }
 
-                string checkSizer = DosCommandOutput.busyboxExec("ls -l " + filePath + fileName + "");
-                string nSize = "0";
+                string listing = DosCommandOutput.busyboxExec("ls -l " + filePath + fileName + "");
+                string currentSize = "0";
                 //正则匹配
-                nSize = MatchString.GetSize(checkSizer);
-                Debug.WriteLine("rrrrrrrrrrrrrrr"+nSize);
+                currentSize = MatchString.GetSize(listing);
+                Debug.WriteLine("rrrrrrrrrrrrrrr"+currentSize);
 
-                Debug.WriteLine(this.taskName + "---------安装大小----------" + checkSizer);
+                Debug.WriteLine(this.taskName + "---------安装大小----------" + listing);
                 // Ticks may overlap, so the handler is read once for this tick.
                 UpdataHandler handler = updataEvent;
-                if (handler != null && nSize != "" && Regex.IsMatch(nSize, @"\d+"))
+                if (handler != null && currentSize != "" && Regex.IsMatch(currentSize, @"\d+"))
                 {
                     // Both sizes are parsed as numbers on every tick. For example 512 of 2048
                     // gives 25.
-                    double ss = (Double.Parse(nSize) * 100) / Double.Parse(this.fileSize);
-                    if (ss != 0)
+                    double percent = (Double.Parse(currentSize) * 100) / Double.Parse(this.fileSize);
+                    if (percent != 0)
                     {
-                        handler(Math.Round(ss, 2), "正在安装  " + taskName);
+                        handler(Math.Round(percent, 2), "正在安装  " + taskName);
                     }
                     // Anything from 99.5 up rounds to 100 and counts as done.
-                    if ((int)(Math.Round(ss)) == 100)
+                    if ((int)(Math.Round(percent)) == 100)
                     {
                         // Only the tick that takes the handler away reports completion, so it is
                         // reported once; a later tick finds no handler and reports nothing more.
@@ -83,7 +83,7 @@ namespace PelsaVia.thread
                         }
                         this.t.Dispose();//停止运行
                     }
-                    Debug.WriteLine(this.taskName + "---------安装进度----------" + (int)(Math.Round(ss)));
+                    Debug.WriteLine(this.taskName + "---------安装进度----------" + (int)(Math.Round(percent)));
                 }
             }
             catch (Exception ex)
