@@ -23,11 +23,11 @@ namespace PelsaVia.thread
                 string result = Util.Fetch("http://store.example/plus/zstc.php?typeid=" + groupID, 5000, "UTF-8");
                 if (!string.IsNullOrEmpty(result))
                 {
-                    string num = MatchString.getValue(result, "itemcount");
+                    string countText = MatchString.getValue(result, "itemcount");
                     // With no itemcount field the thread ends without raising any event.
-                    if (num == "") return;
+                    if (countText == "") return;
                     // A non-numeric count throws here and is caught and logged below.
-                    int count=Convert.ToInt32(num);
+                    int count=Convert.ToInt32(countText);
                     for (int i = 1; i <= count; i++)
                     {
                         // The shared stop flag is checked before each item, so a stop ends the
@@ -38,7 +38,7 @@ namespace PelsaVia.thread
                         string name = MatchString.getValue(result, "itemname" + i);
                         string page_url = MatchString.getValue(result, "itemurl" + i);
                         string dlurl = MatchString.getValue(result, "itemdladdr" + i);
-                        string ico = MatchString.getValue(result, "itemicon" + i);
+                        string iconUrl = MatchString.getValue(result, "itemicon" + i);
                         string requirement = MatchString.getValue(result, "itemtext" + i);
                         string size = MatchString.getValue(result, "itemsize" + i);
                         string rank = MatchString.getValue(result, "itemrank" + i);
@@ -49,14 +49,14 @@ namespace PelsaVia.thread
                             info.IsSelected = true;
                             info.Name =name;
                             info.ItemUrl = page_url;
-                            info.ItemIcon = ico;
+                            info.ItemIcon = iconUrl;
                             info.ItemdLaddr = dlurl;
                             info.Pri=requirement;
                             info.ItemSzie=size;
                             info.ItemRank = rank;
                             // The icon is fetched on this thread before the item is raised, one
                             // request per item.
-                            info.MyIcon = Util.FetchIcon(ico);
+                            info.MyIcon = Util.FetchIcon(iconUrl);
 
                             if (addEvent != null)
                             {
