@@ -48,14 +48,13 @@ namespace PelsaVia.BrushPhonePage
             if (e.WidthChanged)
             {
                 GridView gridView = this.listView1.View as GridView;
-                double width = 0;
+                double otherColumnsWidth = 0;
                 for (int i = 0; i < gridView.Columns.Count; i++)
                 {
                     if (i != 0)
-                        width = width + gridView.Columns[i].Width;
+                        otherColumnsWidth = otherColumnsWidth + gridView.Columns[i].Width;
                 }
-                double widtt = listView1.ActualWidth - width;
-                gridView.Columns[0].Width = widtt;
+                gridView.Columns[0].Width = listView1.ActualWidth - otherColumnsWidth;
             }
         }
 
@@ -70,8 +69,7 @@ namespace PelsaVia.BrushPhonePage
             try
             {
                 //这里主线程中执行更新UI的方法
-                UpdateUIDelegate uud = new UpdateUIDelegate(update);
-                listView1.Dispatcher.Invoke(uud, app);
+                listView1.Dispatcher.Invoke(new UpdateUIDelegate(update), app);
             }
             catch (Exception ex)
             {
