@@ -198,70 +198,70 @@ namespace PelsaVia.mySystem
             get { return PhoneInfos.kernel; }
             set { PhoneInfos.kernel = value; }
         }
-        private static string r = "";
-        public static string V2help2 { get => r; set => r = value; }
-        private static string v = "";
-        public static string V2help1 { get => v; set => v = value; }
-        private static string x = "";
-        public static string V2help3 { get => x; set => x = value; }
-        private static string y = "";
-        public static string V2help4 { get => y; set => y = value; }
-        private static string z = "";
-        public static string V2help5 { get => z; set => z = value; }
-        private static string ab = "";
-        public static string V2ver { get => ab; set => ab = value; }
-        private static string ac = "";
-        public static string V2url { get => ac; set => ac = value; }
-        private static string ad = "";
-        public static string V2hash { get => ad; set => ad = value; }
-        private static string ae = "";
-        public static string V2text { get => ae; set => ae = value; }
-        private static string af = "";
-        public static string v2apkhidelist { get => af; set => af = value; }
-        private static string ag = "";
-        public static string V2name { get => ag; set => ag = value; }
-        private static string ah = "";
-        public static string V2param { get => ah; set => ah = value; }
-        private static string ai = "";
-        public static string v2picaddr { get => ai; set => ai = value; }
-        private static string aj = "";
-        public static string V2apkurl { get => aj; set => aj = value; }
-        private static string ak = "";
-        public static string V2apkqueryinfo { get => ak; set => ak = value; }
-        private static string al = "";
-        public static string v2count { get => al; set => al = value; }
-        private static string am = "";
-        public static string V2memo { get => am; set => am = value; }
-        private static string an = "";
-        public static string V2apkgroup { get => an; set => an = value; }
-        private static string ao = "";
-        public static string V2errorpage { get => ao; set => ao = value; }
-        private static string ap = "";
-        public static string Vname { get => ap; set => ap = value; }
-        private static string aq = "";
-        public static string Pname { get => aq; set => aq = value; }
-        private static string ar = "";
-        public static string Cname { get => ar; set => ar = value; }
-        private static string at = "";
-        public static string Curl { get => at; set => at = value; }
-        private static string au = "";
-        public static string Gurl { get => au; set => au = value; }
-        private static string av = "";
-        public static string Typeid { get => av; set => av = value; }
-        private static string aw = "";
-        public static string V2homeurl { get => aw; set => aw = value; }
-        private static string ax = "";
-        public static string V2romurl { get => ax; set => ax = value; }
-        private static string ay = "";
-        public static string V2flashzip { get => ay; set => ay = value; }
-        private static string az = "";
-        public static string V2flashziphash { get => az; set => az = value; }
-        private static string ba = "";
-        public static string V2flashrepot { get => ba; set => ba = value; }
-        private static string bb = "";
-        public static string V2installapkreport { get => bb; set => bb = value; }
-        private static string bc = "";
-        public static string V2apkgroupitem { get => bc; set => bc = value; }
+        private static string FV2help2 = "";
+        public static string V2help2 { get => FV2help2; set => FV2help2 = value; }
+        private static string FV2help1 = "";
+        public static string V2help1 { get => FV2help1; set => FV2help1 = value; }
+        private static string FV2help3 = "";
+        public static string V2help3 { get => FV2help3; set => FV2help3 = value; }
+        private static string FV2help4 = "";
+        public static string V2help4 { get => FV2help4; set => FV2help4 = value; }
+        private static string FV2help5 = "";
+        public static string V2help5 { get => FV2help5; set => FV2help5 = value; }
+        private static string FV2ver = "";
+        public static string V2ver { get => FV2ver; set => FV2ver = value; }
+        private static string FV2url = "";
+        public static string V2url { get => FV2url; set => FV2url = value; }
+        private static string FV2hash = "";
+        public static string V2hash { get => FV2hash; set => FV2hash = value; }
+        private static string FV2text = "";
+        public static string V2text { get => FV2text; set => FV2text = value; }
+        private static string FV2apkhidelist = "";
+        public static string v2apkhidelist { get => FV2apkhidelist; set => FV2apkhidelist = value; }
+        private static string FV2name = "";
+        public static string V2name { get => FV2name; set => FV2name = value; }
+        private static string FV2param = "";
+        public static string V2param { get => FV2param; set => FV2param = value; }
+        private static string FV2picaddr = "";
+        public static string v2picaddr { get => FV2picaddr; set => FV2picaddr = value; }
+        private static string FV2apkurl = "";
+        public static string V2apkurl { get => FV2apkurl; set => FV2apkurl = value; }
+        private static string FV2apkqueryinfo = "";
+        public static string V2apkqueryinfo { get => FV2apkqueryinfo; set => FV2apkqueryinfo = value; }
+        private static string FV2count = "";
+        public static string v2count { get => FV2count; set => FV2count = value; }
+        private static string FV2memo = "";
+        public static string V2memo { get => FV2memo; set => FV2memo = value; }
+        private static string FV2apkgroup = "";
+        public static string V2apkgroup { get => FV2apkgroup; set => FV2apkgroup = value; }
+        private static string FV2errorpage = "";
+        public static string V2errorpage { get => FV2errorpage; set => FV2errorpage = value; }
+        private static string FVname = "";
+        public static string Vname { get => FVname; set => FVname = value; }
+        private static string FPname = "";
+        public static string Pname { get => FPname; set => FPname = value; }
+        private static string FCname = "";
+        public static string Cname { get => FCname; set => FCname = value; }
+        private static string FCurl = "";
+        public static string Curl { get => FCurl; set => FCurl = value; }
+        private static string FGurl = "";
+        public static string Gurl { get => FGurl; set => FGurl = value; }
+        private static string FTypeid = "";
+        public static string Typeid { get => FTypeid; set => FTypeid = value; }
+        private static string FV2homeurl = "";
+        public static string V2homeurl { get => FV2homeurl; set => FV2homeurl = value; }
+        private static string FV2romurl = "";
+        public static string V2romurl { get => FV2romurl; set => FV2romurl = value; }
+        private static string FV2flashzip = "";
+        public static string V2flashzip { get => FV2flashzip; set => FV2flashzip = value; }
+        private static string FV2flashziphash = "";
+        public static string V2flashziphash { get => FV2flashziphash; set => FV2flashziphash = value; }
+        private static string FV2flashrepot = "";
+        public static string V2flashrepot { get => FV2flashrepot; set => FV2flashrepot = value; }
+        private static string FV2installapkreport = "";
+        public static string V2installapkreport { get => FV2installapkreport; set => FV2installapkreport = value; }
+        private static string FV2apkgroupitem = "";
+        public static string V2apkgroupitem { get => FV2apkgroupitem; set => FV2apkgroupitem = value; }
         private static bool adbClear = false;
         public static bool AdbClear
         {
@@ -440,11 +440,11 @@ namespace PelsaVia.mySystem
         }
         private static string getvalue(string vname, string defv)
         {
-            string a = MatchString.getValue(webPageString, vname);
-            if (string.IsNullOrEmpty(a) || string.IsNullOrWhiteSpace(a))
+            string value = MatchString.getValue(webPageString, vname);
+            if (string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value))
                 return defv;
             else
-                return a;
+                return value;
         }
         public static bool update(string s)
         {
@@ -514,9 +514,9 @@ namespace PelsaVia.mySystem
 
                 }
             }
-            catch (Exception aaa)
+            catch (Exception e)
             {
-                System.Diagnostics.Debug.WriteLine("PhoneInfos.loadconfig:" + aaa.Message);
+                System.Diagnostics.Debug.WriteLine("PhoneInfos.loadconfig:" + e.Message);
             }
         }
         /// <summary>
@@ -526,7 +526,7 @@ namespace PelsaVia.mySystem
         public static bool netupdate()
         {
             string iChkDevUrl = "";
-            string urlstr = "";
+            string configText = "";
             string model = DosCommandOutput.ADBShell("getprop ro.product.model", 0, true);
             string device = DosCommandOutput.ADBShell("getprop ro.product.device", 0, true);
             string romid = DosCommandOutput.ADBShell("getprop ro.build.display.id", 0, true);
@@ -544,8 +544,8 @@ namespace PelsaVia.mySystem
             Device = device.Trim(new char[] { '\r', '\n' });
             RomID = romid.Trim(new char[] { '\r', '\n' });
             iChkDevUrl = iChkDevUrl + "&model=" + Model + "&romid=" + RomID + "&device=" + Device;
-            urlstr = PelsaVia.mySystem.Util.Fetch(iChkDevUrl, 5000, "UTF-8");
-            if (update(urlstr))
+            configText = PelsaVia.mySystem.Util.Fetch(iChkDevUrl, 5000, "UTF-8");
+            if (update(configText))
             {
                 if (System.IO.File.Exists(configfile))
                 {
