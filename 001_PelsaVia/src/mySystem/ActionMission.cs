@@ -115,8 +115,8 @@ namespace PelsaVia.mySystem
             try
             {
                 // -r replaces an already installed copy instead of failing.
-                string tmp = "install -r pelsaviatools.apk";
-                string adb_install_apk = DosCommandOutput.ADBExec(tmp);
+                string installArgs = "install -r pelsaviatools.apk";
+                string adb_install_apk = DosCommandOutput.ADBExec(installArgs);
                 Debug.WriteLine("InitEnvAction-------------------------" + adb_install_apk);
 
                 //在手机端启动安装程序
@@ -137,12 +137,12 @@ namespace PelsaVia.mySystem
                     string adb_bb_chmod = DosCommandOutput.ADBShell("chmod 755 /data/local/tmp/pelsavia/busybox");
                 }
             }
-            catch (Exception ar)
+            catch (Exception e)
             {
                 // A failure in any step stops the rest. Steps already done on the phone are not
                 // undone.
                 Error = true;
-                ErrorMessage = ar.Message;
+                ErrorMessage = e.Message;
                 return;
             }
         }
@@ -264,14 +264,14 @@ namespace PelsaVia.thread
         {
             lock (locker)
             {
-                String url2 = url;
+                String originalUrl = url;
                 int taskId = 0;//任务ID
                 int iret;//返回状态
-                int index = url2.ToString().LastIndexOf('/');
-                int index2 = url2.ToString().LastIndexOf("dl=http://");
-                url = index2 == -1 ? url2.ToString() : url2.ToString().Substring(index2 + 3);
+                int index = originalUrl.LastIndexOf('/');
+                int dlIndex = originalUrl.LastIndexOf("dl=http://");
+                url = dlIndex == -1 ? originalUrl : originalUrl.Substring(dlIndex + 3);
                 String refUrl = "";
-                Debug.WriteLine("-------------开始下载------------\n文件名：" + fileName + "\n下载地址：" + url2 + "\n存储位置：" + fileAllName);
+                Debug.WriteLine("-------------开始下载------------\n文件名：" + fileName + "\n下载地址：" + originalUrl + "\n存储位置：" + fileAllName);
                 iret = XLURLDownloadToFile(fileAllName, url, refUrl, ref taskId);
                 if (this.progress != null)
                 {
@@ -357,8 +357,8 @@ namespace PelsaVia.thread
                                 // Integer math in tenths of a percent keeps one decimal. For
                                 // example recvSize 1234 and fileSize 5000 give 1234000/5000 = 246,
                                 // shown as 24.6.
-                                UInt64 ss = recvSize * 1000 / fileSize;
-                                double per = ss / 10d;
+                                UInt64 tenthsOfPercent = recvSize * 1000 / fileSize;
+                                double per = tenthsOfPercent / 10d;
                                 if (updataEvent != null)
                                 {
                                     updataEvent(Math.Round(per,2), "正在下载  " + fileName);
