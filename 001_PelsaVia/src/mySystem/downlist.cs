@@ -128,19 +128,19 @@ namespace PelsaVia.mySystem
             int lTaskId = 0;
 
             //找最后一个'/'
-            int lastLinkIndex = url.ToString().LastIndexOf('/');
+            int lastLinkIndex = url.LastIndexOf('/');
 
             //域名前缀不同，sis和signiture文件分开
-            int linkCount = url.ToString().LastIndexOf("dl=http://");
+            int dlIndex = url.LastIndexOf("dl=http://");
             //如果没有
-            if (linkCount == -1)
+            if (dlIndex == -1)
             {
-                reUrlStr = url.ToString();
+                reUrlStr = url;
             }
                 //把"dl=http://"去掉
             else
             {
-                reUrlStr = url.ToString().Substring(linkCount + 3);
+                reUrlStr = url.Substring(dlIndex + 3);
             }
             string strRefUrl = "";
             Debug.WriteLine("-------------开始下载------------\n文件名：" + fileNameNoExt + "\n下载地址：" + url + "\n存储位置：" + fileName);
