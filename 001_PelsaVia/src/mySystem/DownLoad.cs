@@ -98,13 +98,13 @@ namespace PelsaVia.mySystem
         public bool CheckDownloadSha1()
         {
             string checksha1 = FileMD5.SHA1File(saveToFileName).ToLower();
-            string russha1 = sha1.ToLower();
+            string expectedSha1 = sha1.ToLower();
 
-            bool val = ((russha1 != "") && File.Exists(saveToFileName) && (russha1 == checksha1));
+            bool val = ((expectedSha1 != "") && File.Exists(saveToFileName) && (expectedSha1 == checksha1));
 
             if (PhoneInfos.Debug)
             {
-                MessageBox.Show(string.Format("升级校验 sha1:{0} 保存文件名:{1} 文件 sha1:{2} 返回:{3}", russha1, saveToFileName, checksha1,val.ToString()));
+                MessageBox.Show(string.Format("升级校验 sha1:{0} 保存文件名:{1} 文件 sha1:{2} 返回:{3}", expectedSha1, saveToFileName, checksha1,val.ToString()));
             }
 
             return val;
