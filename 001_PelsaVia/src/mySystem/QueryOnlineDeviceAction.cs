@@ -58,7 +58,7 @@ namespace PelsaVia.mySystem
         public const int SPDRP_LOWERFILTERS = (0x00000012);
         public const int SPDRP_MAXIMUM_PROPERTY = (0x00000013);
 
-        private int bt = 0;
+        private int status = 0;
 
         [DllImport("setupapi.dll", SetLastError = true)]
         public static extern IntPtr SetupDiGetClassDevs(ref Guid gClass,
@@ -81,11 +81,11 @@ namespace PelsaVia.mySystem
         {
             get
             {
-                return bt;
+                return status;
             }
             set
             {
-                bt = value;
+                status = value;
             }
         }
 
@@ -127,9 +127,9 @@ namespace PelsaVia.mySystem
                     // shared by every read, and a value is taken only when its call succeeds.
                     String CompatibleIDs = "";
                     String strDevDesc = "";
-                    String strMfg = "";
+                    String strClass = "";
                     String szService = "";
-                    String szClass = "";
+                    String szConfiguration = "";
                     // Compatible IDs are a list of null-separated strings. The marshalled
                     // StringBuilder stops at the first null, so only the first ID is tested below.
                     if (SetupDiGetDeviceRegistryProperty(
@@ -172,8 +172,8 @@ namespace PelsaVia.mySystem
                         szBuffer,
                         MAX_DEV_LEN,
                         IntPtr.Zero))
-                        szClass = szBuffer.ToString();
-                    szClass = szClass.ToLower();
+                        szConfiguration = szBuffer.ToString();
+                    szConfiguration = szConfiguration.ToLower();
 
 
                     if (SetupDiGetDeviceRegistryProperty(
@@ -184,8 +184,8 @@ namespace PelsaVia.mySystem
                         szBuffer,
                         MAX_DEV_LEN,
                         IntPtr.Zero))
-                        strMfg = szBuffer.ToString();
-                    strMfg = strMfg.ToLower();
+                        strClass = szBuffer.ToString();
+                    strClass = strClass.ToLower();
                     #endregion
                     #region
                     // IndexOf == 0 means the first compatible ID starts with this text. The ID was
@@ -206,28 +206,28 @@ namespace PelsaVia.mySystem
                             PhoneInfos.HardwareId = szBuffer.ToString();
                             //VID_04E8&PID_685D&REV_0222&MI_02
                             List<string[]> result = MatchString.MatchVID(szBuffer.ToString().ToUpper());
-                            foreach (string[] sk in result)
+                            foreach (string[] keyValue in result)
                             {
                                 // Only entries with both a key and a value are used. The ID is
                                 // upper-cased before matching, so the keys are compared in upper
                                 // case.
-                                if (sk.Length < 2)
+                                if (keyValue.Length < 2)
                                     continue;
-                                if (sk[0] == "VID")
+                                if (keyValue[0] == "VID")
                                 {
-                                    PhoneInfos.VID = sk[1];
+                                    PhoneInfos.VID = keyValue[1];
                                 }
-                                if (sk[0] == "PID")
+                                if (keyValue[0] == "PID")
                                 {
-                                    PhoneInfos.PID = sk[1];
+                                    PhoneInfos.PID = keyValue[1];
                                 }
-                                if (sk[0] == "REV")
+                                if (keyValue[0] == "REV")
                                 {
-                                    PhoneInfos.REV = sk[1];
+                                    PhoneInfos.REV = keyValue[1];
                                 }
-                                if (sk[0] == "MI")
+                                if (keyValue[0] == "MI")
                                 {
-                                    PhoneInfos.MI = sk[1];
+                                    PhoneInfos.MI = keyValue[1];
                                 }
                             }
                             System.Diagnostics.Debug.WriteLine("55555555555555555--------------------------VID:" + PhoneInfos.VID + "------------PID:" + PhoneInfos.PID + "-----------REV:" + PhoneInfos.REV);
