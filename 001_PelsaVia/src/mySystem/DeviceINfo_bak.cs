@@ -240,10 +240,10 @@ namespace PelsaVia.mySystem
                 DeviceInfoData.reserved = 0;
 
                 uint iDevice = 0;
-                StringBuilder DeviceName = new StringBuilder("");
+                StringBuilder propertyBuffer = new StringBuilder("");
                 // Each property read tells the API it may fill MAX_DEV_LEN bytes, so the capacity
                 // must be at least that.
-                DeviceName.Capacity = MAX_DEV_LEN;
+                propertyBuffer.Capacity = MAX_DEV_LEN;
 
                 // Enumeration stops when SetupDiEnumDeviceInfo returns false past the last index.
                 // The same DeviceInfoData is refilled for each index.
@@ -259,44 +259,44 @@ namespace PelsaVia.mySystem
                     // succeeds, so a failed read leaves "" instead of the previous property's
                     // text. Multi-string properties such as compatible and hardware IDs marshal
                     // only up to the first null, so only the first ID is seen.
-                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_COMPATIBLEIDS, 0, DeviceName,
+                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_COMPATIBLEIDS, 0, propertyBuffer,
                             MAX_DEV_LEN, System.IntPtr.Zero))
                     {
-                        compatible_ids = DeviceName.ToString();
+                        compatible_ids = propertyBuffer.ToString();
                     }
 
                     // The values are lowercased so the lowercase patterns below match regardless
                     // of case.
                     compatible_ids = compatible_ids.ToLower();
 
-                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_DEVICEDESC, 0, DeviceName,
+                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_DEVICEDESC, 0, propertyBuffer,
                             MAX_DEV_LEN, System.IntPtr.Zero))
                     {
-                        dev_desc = DeviceName.ToString();
+                        dev_desc = propertyBuffer.ToString();
                     }
 
                     dev_desc = dev_desc.ToLower();
 
-                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_SERVICE, 0, DeviceName, MAX_DEV_LEN,
+                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_SERVICE, 0, propertyBuffer, MAX_DEV_LEN,
                             System.IntPtr.Zero))
                     {
-                        Service = DeviceName.ToString();
+                        Service = propertyBuffer.ToString();
                     }
 
                     Service = Service.ToLower();
 
-                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_CONFIGURATION, 0, DeviceName,
+                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_CONFIGURATION, 0, propertyBuffer,
                             MAX_DEV_LEN, System.IntPtr.Zero))
                     {
-                        bSPDRP_CONFIGURATION = DeviceName.ToString();
+                        bSPDRP_CONFIGURATION = propertyBuffer.ToString();
                     }
 
                     bSPDRP_CONFIGURATION = bSPDRP_CONFIGURATION.ToLower();
 
-                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_CLASS, 0, DeviceName, MAX_DEV_LEN,
+                    if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_CLASS, 0, propertyBuffer, MAX_DEV_LEN,
                             System.IntPtr.Zero))
                     {
-                        bSPDRP_CLASS = DeviceName.ToString();
+                        bSPDRP_CLASS = propertyBuffer.ToString();
                     }
 
                     bSPDRP_CLASS = bSPDRP_CLASS.ToLower();
@@ -311,14 +311,14 @@ namespace PelsaVia.mySystem
                         bSPDRP_CLASS.IndexOf("android") != -1 || bSPDRP_CLASS.IndexOf("adb") != -1)
                     {
                         tDeviceINfo_bak = new DeviceINfo_bak();
-                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_HARDWAREID, 0, DeviceName,
+                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_HARDWAREID, 0, propertyBuffer,
                                 MAX_DEV_LEN, System.IntPtr.Zero))
                         {
-                            tDeviceINfo_bak.HardwareId = DeviceName.ToString();
+                            tDeviceINfo_bak.HardwareId = propertyBuffer.ToString();
                             // The hardware ID is uppercased before matching. Pairs such as
                             // {"VID","1234"} are expected back for an ID like
                             // USB\VID_1234&PID_5678&MI_01.
-                            List<string[]> strPID_VID_REV = MatchString.MatchVID(DeviceName.ToString().ToUpper());
+                            List<string[]> strPID_VID_REV = MatchString.MatchVID(propertyBuffer.ToString().ToUpper());
                             foreach (string[] tkeyvalue in strPID_VID_REV)
                             {
                                 // A pair without a value would throw on [1], so it is skipped.
@@ -357,27 +357,27 @@ namespace PelsaVia.mySystem
                                 continue;
                             }
 
-                            tDeviceINfo_bak.HardwareId = DeviceName.ToString();
+                            tDeviceINfo_bak.HardwareId = propertyBuffer.ToString();
                         }
 
                         // Device description and compatible IDs are read again because the copies
                         // above were lowercased, and these keep the original casing.
-                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_DEVICEDESC, 0, DeviceName,
+                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_DEVICEDESC, 0, propertyBuffer,
                                 MAX_DEV_LEN, System.IntPtr.Zero))
                         {
-                            tDeviceINfo_bak.Devicedesc = DeviceName.ToString();
+                            tDeviceINfo_bak.Devicedesc = propertyBuffer.ToString();
                         }
 
-                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_COMPATIBLEIDS, 0, DeviceName,
+                        if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_COMPATIBLEIDS, 0, propertyBuffer,
                                 MAX_DEV_LEN, System.IntPtr.Zero))
                         {
-                            tDeviceINfo_bak.CompatibleIds = DeviceName.ToString();
+                            tDeviceINfo_bak.CompatibleIds = propertyBuffer.ToString();
                         }
 
                         if (SetupDiGetDeviceRegistryProperty(pHDI, DeviceInfoData, SPDRP_PHYSICAL_DEVICE_OBJECT_NAME, 0,
-                                DeviceName, MAX_DEV_LEN, System.IntPtr.Zero))
+                                propertyBuffer, MAX_DEV_LEN, System.IntPtr.Zero))
                         {
-                            tDeviceINfo_bak.DeviceName = DeviceName.ToString();
+                            tDeviceINfo_bak.DeviceName = propertyBuffer.ToString();
                         }
                         Data = tDeviceINfo_bak;
                     }
