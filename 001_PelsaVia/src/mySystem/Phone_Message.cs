@@ -26,11 +26,11 @@ namespace PelsaVia.mySystem
 
         private void task1_OnCompleted(ProgressItem Sender)
         {
-            double temp;
+            double total;
             double usedS;
-            string SDsize;
-            string SDusedS;
-            int temp1= 0;
+            string totalText;
+            string usedText;
+            int usedPercent= 0;
             //phone
             if (PhoneInfos.Debug)
             {
@@ -44,48 +44,48 @@ namespace PelsaVia.mySystem
                 // Divided by 1024; a result above 1024 is divided again and shown with one decimal
                 // and G/GB, otherwise rounded whole with M/MB. E.g. total 3145728 and unused
                 // 1048576 give 3072 and 2048: "3G", "2GB" and 67 percent.
-                temp = float.Parse(PhoneInfos.PhoneTotal) / 1024;
+                total = float.Parse(PhoneInfos.PhoneTotal) / 1024;
                 usedS = (float.Parse(PhoneInfos.PhoneTotal) - float.Parse(PhoneInfos.PhoneUnUsed)) / 1024;                
                 // A zero total leaves the bar at 0 instead of dividing by zero.
-                if (temp != 0)
+                if (total != 0)
                 {
-                    double d1 = (usedS * 100 / temp);
-                    d1 = Math.Round(d1, 0);
-                    temp1 = (int)Math.Round(d1);
+                    double percent = (usedS * 100 / total);
+                    percent = Math.Round(percent, 0);
+                    usedPercent = (int)Math.Round(percent);
                 }
 
              
 
-                if (temp > 1024)
+                if (total > 1024)
                 {
-                    temp = temp / 1024;
-                    temp = Math.Round(temp, 1);
-                    SDsize = temp.ToString() + "G";
+                    total = total / 1024;
+                    total = Math.Round(total, 1);
+                    totalText = total.ToString() + "G";
                 }
                 else
                 {
-                    temp = Math.Round(temp, 0);
-                    SDsize = temp.ToString() + "M";
+                    total = Math.Round(total, 0);
+                    totalText = total.ToString() + "M";
                 }
 
                 if (usedS > 1024)
                 {
                     usedS = usedS / 1024;
                     usedS = Math.Round(usedS, 1);
-                    SDusedS = usedS.ToString() + "GB";
+                    usedText = usedS.ToString() + "GB";
                 }
                 else
                 {
                     usedS = Math.Round(usedS, 0);
-                    SDusedS = usedS.ToString() + "MB";
+                    usedText = usedS.ToString() + "MB";
                 }
 
 
                 // Phone figures go to bar 2 and labels 3 and 4. SD figures go to bar 1 and labels
                 // 1 and 2.
-                Welcome.welcome2Page.ProgressBarValue2.Value = temp1;
-                Welcome.welcome2Page.LabelValue3.Value = SDusedS;
-                Welcome.welcome2Page.LabelValue4.Value = "/" + SDsize;
+                Welcome.welcome2Page.ProgressBarValue2.Value = usedPercent;
+                Welcome.welcome2Page.LabelValue3.Value = usedText;
+                Welcome.welcome2Page.LabelValue4.Value = "/" + totalText;
             }
             //SD
             if (PhoneInfos.Debug)
@@ -94,46 +94,46 @@ namespace PelsaVia.mySystem
             }
             if (!String.IsNullOrEmpty(PhoneInfos.SDCardTotal) && !String.IsNullOrEmpty(PhoneInfos.SDCardUnUsed))
             {
-                temp = float.Parse(PhoneInfos.SDCardTotal) / 1024;
+                total = float.Parse(PhoneInfos.SDCardTotal) / 1024;
                 usedS = (float.Parse(PhoneInfos.SDCardTotal) - float.Parse(PhoneInfos.SDCardUnUsed)) / 1024;
 
                 // Reset so a zero SD total doesn't show the phone percentage.
-                temp1 = 0;
-                if (temp != 0)
+                usedPercent = 0;
+                if (total != 0)
                 {
-                    double d1 = (usedS * 100 / temp);
-                    d1 = Math.Round(d1, 0);
-                    temp1 = (int)Math.Round(d1);
+                    double percent = (usedS * 100 / total);
+                    percent = Math.Round(percent, 0);
+                    usedPercent = (int)Math.Round(percent);
                 }
 
-                if (temp > 1024)
+                if (total > 1024)
                 {
-                    temp = temp / 1024;
-                    temp = Math.Round(temp, 1);
-                    SDsize = temp.ToString() + "G";
+                    total = total / 1024;
+                    total = Math.Round(total, 1);
+                    totalText = total.ToString() + "G";
                 }
                 else
                 {
-                    temp = Math.Round(temp, 0);
-                    SDsize = temp.ToString() + "M";
+                    total = Math.Round(total, 0);
+                    totalText = total.ToString() + "M";
                 }
 
                 if (usedS > 1024)
                 {
                     usedS = usedS / 1024;
                     usedS = Math.Round(usedS, 1);
-                    SDusedS = usedS.ToString() + "GB";
+                    usedText = usedS.ToString() + "GB";
                 }
                 else
                 {
                     usedS = Math.Round(usedS, 0);
-                    SDusedS = usedS.ToString() + "MB";
+                    usedText = usedS.ToString() + "MB";
                 }
 
 
-                Welcome.welcome2Page.ProgressBarValue1.Value = temp1;
-                Welcome.welcome2Page.LabelValue1.Value = SDusedS;
-                Welcome.welcome2Page.LabelValue2.Value = "/" + SDsize;
+                Welcome.welcome2Page.ProgressBarValue1.Value = usedPercent;
+                Welcome.welcome2Page.LabelValue1.Value = usedText;
+                Welcome.welcome2Page.LabelValue2.Value = "/" + totalText;
             }
             //Version
             if (PhoneInfos.Debug)
