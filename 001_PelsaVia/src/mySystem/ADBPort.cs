@@ -34,7 +34,7 @@ namespace PelsaVia.mySystem
         {
             bool result = false;
             byte[] bytes = new byte[8192];
-            int num = 0;
+            int received = 0;
             try
             {
                 string reply;
@@ -43,23 +43,23 @@ namespace PelsaVia.mySystem
                 try
                 {
                     socket.Connect(remoteEP);
-                    string text3 = "host:transport:" + phone_serialno;
+                    string transport = "host:transport:" + phone_serialno;
                     // Host requests carry their length as 4 hex digits. A 6-character serial gives
                     // 15 + 6 = 21 characters, sent as "0015host:transport:...".
-                    string text4 = string.Format("{0:X4}{1}", text3.Length, text3);
-                    // The byte count equals text4.Length only because the request is plain ASCII.
-                    socket.Send(Encoding.Default.GetBytes(text4), text4.Length, SocketFlags.None);
-                    num = socket.Receive(bytes, bytes.Length, SocketFlags.None);//receive
-                    if (num > 0)
+                    string request = string.Format("{0:X4}{1}", transport.Length, transport);
+                    // The byte count equals request.Length only because the request is plain ASCII.
+                    socket.Send(Encoding.Default.GetBytes(request), request.Length, SocketFlags.None);
+                    received = socket.Receive(bytes, bytes.Length, SocketFlags.None);//receive
+                    if (received > 0)
                         reply = Encoding.Default.GetString(bytes);
                     // "framebuffer:" is 12 characters, hence the 000C prefix.
-                    text4 = "000Cframebuffer:";//send 000Cframebuffer
-                    socket.Send(Encoding.Default.GetBytes(text4), text4.Length, SocketFlags.None);
+                    request = "000Cframebuffer:";//send 000Cframebuffer
+                    socket.Send(Encoding.Default.GetBytes(request), request.Length, SocketFlags.None);
                     // Writes from position 0 until the server closes the connection. true means no
                     // exception, not that data arrived.
                     framebuffer.Position = 0L;
-                    while ((num = socket.Receive(bytes, 0, bytes.Length, SocketFlags.None)) > 0)//receive
-                        framebuffer.Write(bytes, 0, num);
+                    while ((received = socket.Receive(bytes, 0, bytes.Length, SocketFlags.None)) > 0)//receive
+                        framebuffer.Write(bytes, 0, received);
                     if (framebuffer.Length < 1000L)
                         Debug.WriteLine(framebuffer.Length.ToString());
                     result = true;
