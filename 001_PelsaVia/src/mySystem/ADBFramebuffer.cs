@@ -53,22 +53,22 @@ namespace PelsaVia.mySystem
                     binaryReader = new BinaryReader(framebuffer);
                 else
                     return false;
-                int[] array = new int[13];
+                int[] header = new int[13];
                 for (int i = 0; i < 13; i++)
-                    array[i] = binaryReader.ReadInt32();
-                info.version = array[0];
-                info.bpp = array[1];
-                info.size = array[2];
-                info.width = array[3];
-                info.height = array[4];
-                info.red_offset = array[5];
-                info.red_length = array[6];
-                info.blue_offset = array[7];
-                info.blue_length = array[8];
-                info.green_offet = array[9];
-                info.green_length = array[10];
-                info.alpha_offset = array[11];
-                info.alpha_length = array[12];
+                    header[i] = binaryReader.ReadInt32();
+                info.version = header[0];
+                info.bpp = header[1];
+                info.size = header[2];
+                info.width = header[3];
+                info.height = header[4];
+                info.red_offset = header[5];
+                info.red_length = header[6];
+                info.blue_offset = header[7];
+                info.blue_length = header[8];
+                info.green_offet = header[9];
+                info.green_length = header[10];
+                info.alpha_offset = header[11];
+                info.alpha_length = header[12];
                 // 16 bpp is read as Bgr565; every other depth stays Bgr32.
                 if (info.bpp == 16)
                 {
@@ -115,9 +115,7 @@ namespace PelsaVia.mySystem
         {
             try
             {
-                BitmapSource bitmapSource = null;
-                bitmapSource = BitmapSource.Create(info.width, info.height, dpiX, dpiY, pf, null, buffer, info.raw_stride);
-                return bitmapSource;
+                return BitmapSource.Create(info.width, info.height, dpiX, dpiY, pf, null, buffer, info.raw_stride);
             }
             catch (Exception ex)
             {
