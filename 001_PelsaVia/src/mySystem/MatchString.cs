@@ -15,12 +15,12 @@ namespace PelsaVia.mySystem
         {
             System.Diagnostics.Debug.WriteLine("MatchPhoneList-----------" + regexString);
             List<string[]> returnlist = new List<string[]>();
-            string[] chrs = regexString.Split(new Char[] { '\n','\r' },StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 1; i < chrs.Length; i++)
+            string[] lines = regexString.Split(new Char[] { '\n','\r' },StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 1; i < lines.Length; i++)
             {
-                string s = chrs[i];
-                string[] strs = s.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
-                returnlist.Insert(0, strs);
+                string line = lines[i];
+                string[] fields = line.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
+                returnlist.Insert(0, fields);
             }
             System.Diagnostics.Debug.WriteLine("MatchPhoneList-----------" + regexString);
             return returnlist;
@@ -29,27 +29,27 @@ namespace PelsaVia.mySystem
         public static List<string[]> MatchVID(string regexString)
         {
             List<string[]> returnlist = new List<string[]>();
-            string[] chrs = regexString.Split(new Char[] { '&', '\\' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 1; i < chrs.Length; i++)
+            string[] parts = regexString.Split(new Char[] { '&', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 1; i < parts.Length; i++)
             {
-                string s = chrs[i];
-                string[] strs = s.Split(new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-                returnlist.Add(strs);
+                string part = parts[i];
+                string[] keyValue = part.Split(new Char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+                returnlist.Add(keyValue);
             }
             return returnlist;
         }
 
         public static string GetSize(string regexString)
         {
-            string str = "";
-            string[] chrs = regexString.Split(new Char[] { '\n', '\r', ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if(chrs.Length > 5) {
-                str = chrs[4];//例如：19327352832
+            string size = "";
+            string[] fields = regexString.Split(new Char[] { '\n', '\r', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if(fields.Length > 5) {
+                size = fields[4];//例如：19327352832
             }
-            if (str == "file") {
-                str = "0";
+            if (size == "file") {
+                size = "0";
             }
-            return str;
+            return size;
         }
         /// <summary>
         /// 匹配应用资料
@@ -176,18 +176,18 @@ namespace PelsaVia.mySystem
             //tmpfs                     772028         0    772028   0% /mnt/asec
             ///dev/block/nandrootfs      98304     52272     46032  54% /system
             ///dev/block/mtdblock5      183040    162376     20664  89% /data
-            string[] chrs = regexString.Split(new Char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 1; i < chrs.Length; i++)
+            string[] lines = regexString.Split(new Char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 1; i < lines.Length; i++)
             {
-                string s = chrs[i];
-                string[] strs = s.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
-                for (int j = 0; j < strs.Length; j++)
+                string line = lines[i];
+                string[] fields = line.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int j = 0; j < fields.Length; j++)
                 {
-                    if (strs[j] == "/data" || strs[j] == "/mnt/sdcard")
+                    if (fields[j] == "/data" || fields[j] == "/mnt/sdcard")
                     {
                         string[] memory = new string[2];
-                        memory[0] = strs[j - 4];//总数
-                        memory[1] = strs[j - 2];//未使用
+                        memory[0] = fields[j - 4];//总数
+                        memory[1] = fields[j - 2];//未使用
                         retstl.Add(memory);
                     }
                 }
@@ -211,15 +211,15 @@ namespace PelsaVia.mySystem
             //拆分返回 关机铃声,截图 返回
             List<string> backuplist = new List<string>();
 
-            string[] chrs = regexString.Split(new Char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
-            for (int i = 0; i < chrs.Length; i++)
+            string[] lines = regexString.Split(new Char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < lines.Length; i++)
             {
-                string s = chrs[i];
-                string[] strs = s.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (strs.Count() < 9) {
+                string line = lines[i];
+                string[] fields = line.Split(new Char[] { '\t',' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Count() < 9) {
                     continue;
                 }
-                backuplist.Add(strs[8]);
+                backuplist.Add(fields[8]);
             }
             if (backuplist.Count == 0) {
                 return null;
