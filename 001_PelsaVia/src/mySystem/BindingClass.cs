@@ -23,7 +23,7 @@ namespace PelsaVia.mySystem
             // Set before the DataContext is assigned, so no listener sees this first value as a
             // change.
             Value = pValue;
-            E.DataContext = (Object)this;
+            E.DataContext = this;
         }
         private PropertyChangedEventHandler propertyChanged;
         public event PropertyChangedEventHandler PropertyChanged
