@@ -89,10 +89,10 @@ namespace PelsaVia.mySystem
                 if (id == List.Count - 1) if (D != null) D.End();
             }
         }
-        protected virtual void StartWorkThread(ProgressItem o)
+        protected virtual void StartWorkThread(ProgressItem step)
         {
             CurrentWorkThread = new Thread(new ParameterizedThreadStart(Execute));
-            CurrentWorkThread.Start(o);
+            CurrentWorkThread.Start(step);
         }
         public void Update()
         {
@@ -150,11 +150,11 @@ namespace PelsaVia.mySystem
             // divide by zero, so then the bar shows 0 and only Message is displayed.
             if (Sender.MaxValue != 0)
             {
-                double v = Sender.Position / Sender.MaxValue * 100.0;
-                SizeValue = (int)v;
+                double percent = Sender.Position / Sender.MaxValue * 100.0;
+                SizeValue = (int)percent;
                 // A non-empty Message replaces the percentage text.
                 if ("" == Sender.Message)
-                    Sizes = string.Format("{0:f2}%", Math.Round(v, 2));
+                    Sizes = string.Format("{0:f2}%", Math.Round(percent, 2));
                 else
                     Sizes = Sender.Message;
             }

@@ -69,37 +69,37 @@ namespace PelsaVia.mySystem
         //
         //  删除任务.
         //
-        public static void Delete(TaskItem o, bool UserTask = true)
+        public static void Delete(TaskItem task, bool UserTask = true)
         {
             lock (SystemList)
             {
                 if (UserTask)
                 {
-                    List.Remove(o);
+                    List.Remove(task);
                 }
-                SystemList.Remove(o);
+                SystemList.Remove(task);
             }
         }
 
         //
         //  添加用户任务.
         //
-        public static void Append(TaskItem o, bool UserTask = true)
+        public static void Append(TaskItem task, bool UserTask = true)
         {
             lock (SystemList)
             {
                 if (UserTask)
                 {
-                    List.Add(o);
+                    List.Add(task);
                 }
-                SystemList.Add(o);
+                SystemList.Add(task);
             }
         }
 
         //
         //  添加阻塞清除任务.
         //
-        public static void ThreadAppend(TaskItem o, bool UserTask = true)
+        public static void ThreadAppend(TaskItem task, bool UserTask = true)
         {
         }
 
@@ -108,15 +108,15 @@ namespace PelsaVia.mySystem
         //
         public static void ClearComplete(bool UserTask = true)
         {
-            TaskItem o;
+            TaskItem task;
 
             // Walks backward so removals don't shift entries not yet visited.
             lock (SystemList)
                 for (int i = SystemList.Count - 1; i >= 0; i--)
                 {
-                    o = SystemList[i];
-                    if (o.Completed)
-                        Delete(o, UserTask);
+                    task = SystemList[i];
+                    if (task.Completed)
+                        Delete(task, UserTask);
                 }
         }
 
