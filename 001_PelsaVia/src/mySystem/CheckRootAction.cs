@@ -12,8 +12,8 @@ namespace PelsaVia.mySystem
         public override void Execute()
         {
             if (Completed) return;
-            bool ret = (bool)Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new DoTask(DoMyTask));
-            if (!(ret && Util.IsRoot()))
+            bool confirmed = (bool)Application.Current.Dispatcher.Invoke(DispatcherPriority.Background, new DoTask(DoMyTask));
+            if (!(confirmed && Util.IsRoot()))
             {
                 Error = true;
                 ErrorMessage = "手机没有root权限";

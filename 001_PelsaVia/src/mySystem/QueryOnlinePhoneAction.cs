@@ -27,9 +27,9 @@ namespace PelsaVia.mySystem
                     List<string[]> devices = null;
                     for (int i = 0; i < 3 && string.IsNullOrEmpty(PhoneInfos.PhoneNum); i++)
                     {
-                        string str = DosCommandOutput.ADBExec("devices", 2000, true);
+                        string output = DosCommandOutput.ADBExec("devices", 2000, true);
 
-                        devices = MatchString.MatchPhoneList(str);
+                        devices = MatchString.MatchPhoneList(output);
 
                         if (devices.Count != 0)
                             break;
