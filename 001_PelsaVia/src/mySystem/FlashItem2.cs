@@ -279,20 +279,20 @@ namespace PelsaVia.mySystem
             FileInfo info = new FileInfo(RomPath);
             if (!string.IsNullOrEmpty(PhoneInfos.VID))
             {
-                long x;
+                long spaceLeft;
                 if (BrushPhone_Brush.chbBackupIsChecked)
                 {
                     // A backup reserves 1024*1024 + 14*1024 = 1,062,912 more; long.Parse throws on
                     // an empty or non-numeric SDCardUnUsed.
-                    x = long.Parse(PhoneInfos.SDCardUnUsed) - 1024 * 1024 - 1024 * 14 - info.Length / 1024;
+                    spaceLeft = long.Parse(PhoneInfos.SDCardUnUsed) - 1024 * 1024 - 1024 * 14 - info.Length / 1024;
                 }
                 else
                 {
-                    x = long.Parse(PhoneInfos.SDCardUnUsed) - info.Length / 1024;                  
+                    spaceLeft = long.Parse(PhoneInfos.SDCardUnUsed) - info.Length / 1024;                  
                 }
                 // Fewer than 1000 left fails the step and shows the dialog modally on the UI
                 // thread.
-                if (x < 1000)
+                if (spaceLeft < 1000)
                 {
                     Sender.Error = true;
                     Sender.ErrorMessage = "手机容量不足";
