@@ -42,10 +42,10 @@ namespace PelsaVia.mySystem
             Debug.WriteLine("开始检测手机容量大小");
             try
             {
-                string str = DosCommandOutput.busyboxExec("df /data /sdcard", 0, true);
+                string dfOutput = DosCommandOutput.busyboxExec("df /data /sdcard", 0, true);
            
           
-                List<string[]> info = MatchString.MatchCapacity(str);
+                List<string[]> info = MatchString.MatchCapacity(dfOutput);
                 if (info.Count > 0)
                 {                           
                     PhoneUnUsed = info[0][1];
@@ -85,9 +85,9 @@ namespace PelsaVia.mySystem
             string SDCardTotal = "0";
             try
             {
-                string str = DosCommandOutput.busyboxExec("df /data /sdcard", 0, true);
+                string dfOutput = DosCommandOutput.busyboxExec("df /data /sdcard", 0, true);
 
-                List<string[]> info = MatchString.MatchCapacity(str);
+                List<string[]> info = MatchString.MatchCapacity(dfOutput);
                 if (info.Count > 0)
                 {
                     PhoneUnUsed = info[0][1];
