@@ -34,23 +34,23 @@ namespace PelsaVia.mySystem
             {
 
 
-                String temp = DosCommandOutput.Execute("aapt.exe", "dump badging \"" + apkPath + "\"", 2000, true).Trim();
+                String badging = DosCommandOutput.Execute("aapt.exe", "dump badging \"" + apkPath + "\"", 2000, true).Trim();
 
                 // A badging without an icon attribute leaves iconname empty: the default icon.
-                if (temp.Contains("application:") && temp.Contains("icon="))
+                if (badging.Contains("application:") && badging.Contains("icon="))
                 {
 
-                    int startIndex = temp.IndexOf("icon=") + 5 + 1;
-                    iconname = temp.Substring(startIndex);
+                    int startIndex = badging.IndexOf("icon=") + 5 + 1;
+                    iconname = badging.Substring(startIndex);
                     int endIndex = iconname.IndexOf("'");
                     iconname = iconname.Substring(0, endIndex);
                 }
 
-                if (temp.Contains("application:"))
+                if (badging.Contains("application:"))
                 {
 
-                    int startIndex = temp.IndexOf("label=") + 6 + 1;
-                    this.apkName = temp.Substring(startIndex);
+                    int startIndex = badging.IndexOf("label=") + 6 + 1;
+                    this.apkName = badging.Substring(startIndex);
                     int endIndex = apkName.IndexOf("'");
                     this.apkName = apkName.Substring(0, endIndex);
                 }
