@@ -97,17 +97,17 @@ namespace PelsaVia.mySystem
                 started = true;
                 while (!this.Completed)
                 {
-                    string temret = DosCommandOutput.busyboxExec(checkCommand, 0, true);
+                    string checkOutput = DosCommandOutput.busyboxExec(checkCommand, 0, true);
                     string currentszie = "0";
-                    currentszie = MatchString.GetSize(temret);
+                    currentszie = MatchString.GetSize(checkOutput);
                     if (currentszie != "" && System.Text.RegularExpressions.Regex.IsMatch(currentszie, @"\d+"))
                     {
 
-                        double fp = double.Parse(currentszie) * 100 / double.Parse(fileSize);
-                        if (fp > this.Position)
+                        double percent = double.Parse(currentszie) * 100 / double.Parse(fileSize);
+                        if (percent > this.Position)
                         {
 
-                            Position = fp;
+                            Position = percent;
 
                         }
                     }
@@ -131,13 +131,13 @@ namespace PelsaVia.mySystem
         {
             try
             {
-                string retsince = DosCommandOutput.ADBExec(installCommand, 0, true);
-                System.Diagnostics.Debug.WriteLine("111111111111111111111111111111111111111111111" + retsince);
+                string installOutput = DosCommandOutput.ADBExec(installCommand, 0, true);
+                System.Diagnostics.Debug.WriteLine("111111111111111111111111111111111111111111111" + installOutput);
                 // adb prints Success only for an installed package; anything else is its failure text.
-                if (!retsince.Contains("Success"))
+                if (!installOutput.Contains("Success"))
                 {
                     this.Error = true;
-                    this.ErrorMessage = "安装失败：" + retsince.Trim();
+                    this.ErrorMessage = "安装失败：" + installOutput.Trim();
                 }
             }
             catch (Exception ex)
