@@ -22,7 +22,7 @@ namespace PelsaVia.mySystem
 
             using (ZipInputStream s = new ZipInputStream(File.OpenRead(sourceFileName)))
             {
-                string destPath2 = destPath;
+                string targetDir = destPath;
                 ZipEntry theEntry;
 
 
@@ -38,17 +38,17 @@ namespace PelsaVia.mySystem
                         {
                             // updater-script always goes to the ROM folder under the data path; apk
                             // files go to destPath.
-                            destPath2 = MyPath.getDataPath() + @"\ROM";
+                            targetDir = MyPath.getDataPath() + @"\ROM";
                         }
                         else
                         {
-                            destPath2 = destPath;
+                            targetDir = destPath;
                         }
-                        if (!Directory.Exists(destPath2))
+                        if (!Directory.Exists(targetDir))
                         {
-                            Directory.CreateDirectory(destPath2);
+                            Directory.CreateDirectory(targetDir);
                         }
-                        using (FileStream streamWriter = File.Create(destPath2 + @"\" + fileName))
+                        using (FileStream streamWriter = File.Create(targetDir + @"\" + fileName))
                         {
                             int size = 2048;
                             byte[] data = new byte[2048];
@@ -98,18 +98,18 @@ namespace PelsaVia.mySystem
             }
 
         }
-        public static void UnZipFile(string SrcFile, string DstFile)
+        public static void UnZipFile(string SrcFile, string DstDir)
         {
 
             int size = 2048;
             FileStream fsSource = new FileStream(SrcFile, FileMode.Open, FileAccess.Read);
-            if (!Directory.Exists(DstFile))
+            if (!Directory.Exists(DstDir))
             {
-                Directory.CreateDirectory(DstFile);
+                Directory.CreateDirectory(DstDir);
             }
             // The trailing separator keeps a sibling such as "out2" from passing the prefix check
             // for root "out".
-            string destRoot = Path.GetFullPath(DstFile + "\\");
+            string destRoot = Path.GetFullPath(DstDir + "\\");
 
             using (ZipInputStream zs = new ZipInputStream(fsSource))
             {
@@ -118,7 +118,7 @@ namespace PelsaVia.mySystem
                 {
                     Console.WriteLine(ze.Name);
 
-                    string targetPath = Path.GetFullPath(DstFile + "\\" + ze.Name);
+                    string targetPath = Path.GetFullPath(DstDir + "\\" + ze.Name);
                     // Entries that resolve outside the destination, e.g. "..\a.txt", are skipped.
                     if (!targetPath.StartsWith(destRoot, StringComparison.OrdinalIgnoreCase))
                     {
