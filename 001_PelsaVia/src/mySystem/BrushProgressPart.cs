@@ -13,12 +13,12 @@ namespace PelsaVia.mySystem
         public object Convert(object value, Type typeTarget, object param, System.Globalization.CultureInfo cultrue)
         {
             //在UI画面上显示时，程序自动调用
-            string str = value.ToString();
-            if (str.Length == 0) return 0d;
-            double ceil = System.Convert.ToDouble(value);
+            string text = value.ToString();
+            if (text.Length == 0) return 0d;
+            double result = System.Convert.ToDouble(value);
             if (param != null)
-                ceil -= double.Parse(param as string);
-            return ceil;
+                result -= double.Parse(param as string);
+            return result;
         }
 
         // 将UI目标的值传回数据源
@@ -33,10 +33,9 @@ namespace PelsaVia.mySystem
         public object Convert(object value, Type typeTarget, object param, System.Globalization.CultureInfo cultrue)
         {
             //在UI画面上显示时，程序自动调用
-            string str = value.ToString();
-            if (str.Length == 0) return 500.0d;
-            double ceil = System.Convert.ToDouble(value) - 120.0d;
-            return ceil; 
+            string text = value.ToString();
+            if (text.Length == 0) return 500.0d;
+            return System.Convert.ToDouble(value) - 120.0d;
         }
 
         public object ConvertBack(object value, Type typeTarget, object param, System.Globalization.CultureInfo cultrue)
