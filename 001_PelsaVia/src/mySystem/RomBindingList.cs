@@ -11,12 +11,12 @@ namespace PelsaVia.mySystem
         /// <summary>
         /// 向roms插入子项
         /// </summary>
-        public static void Append(RomBinding o)
+        public static void Append(RomBinding rom)
         {
             // Append never adds to the list itself; with no subscriber the item is dropped.
             if (addEvent != null)
             {
-                addEvent.Invoke(o);
+                addEvent.Invoke(rom);
             }           
         }
 
