@@ -101,14 +101,14 @@ namespace Update
 
 
 
-            string linefeed;
-            linefeed = ((char)9).ToString();
+            string tab;
+            tab = ((char)9).ToString();
 
             //#13 回车、#10 换行 显示为换行
-            info = info.Replace("#9", linefeed);
+            info = info.Replace("#9", tab);
             info = info.Replace("#13#10", Environment.NewLine);
             info = info.Replace("#13", Environment.NewLine);
-            info = info.Replace("#20", linefeed);
+            info = info.Replace("#20", tab);
             info = info.Replace("#10", Environment.NewLine);
 
 
