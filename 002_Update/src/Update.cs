@@ -72,10 +72,10 @@ namespace Update
             if (string.IsNullOrEmpty(itemcount))
                 throw new Exception("版本信息记录数为空.");
 
-            int i = 0;
+            int count = 0;
             try
             {
-                i=Convert.ToInt32(itemcount);
+                count=Convert.ToInt32(itemcount);
             }
             catch (Exception e)
             {
@@ -85,7 +85,7 @@ namespace Update
 
             string info = "";
             //取升级条目
-            for (int id = 1; id <= i; id++)
+            for (int id = 1; id <= count; id++)
             {
                 //编号
                 string verno = Util.getValue(msg, "verno" + id);
@@ -143,10 +143,10 @@ namespace Update
             if (string.IsNullOrEmpty(itemcount))
                 throw new Exception("版本升级件清单项目数为空");
 
-            int i = 0;
+            int count = 0;
             try
             {
-                i=Convert.ToInt32(itemcount);
+                count=Convert.ToInt32(itemcount);
             }
             catch (Exception e)
             {
@@ -155,7 +155,7 @@ namespace Update
 
 
             //取升级条目
-            for (int id = 1; id <= i; id++)
+            for (int id = 1; id <= count; id++)
             {
                 updateitem file = new updateitem();
 
@@ -388,14 +388,14 @@ namespace Update
 
         protected int getdownlength(downloadlist dl)
         {
-            int cc = 0;
+            int total = 0;
 
             for (int i = 0; i < dl.list.Count; i++)
             {
-                cc = cc + dl.list[i].length;
+                total = total + dl.list[i].length;
             }
 
-            return cc;
+            return total;
         }
 
         public void down(downloadlist dl)
