@@ -271,15 +271,15 @@ namespace Update
             string file = Directory.GetCurrentDirectory() + @"\netconfig";
             if (File.Exists(file))
             {
-                string str = "";
+                string config = "";
                 using (StreamReader reader = new StreamReader(@file))
                 {
-                    str = reader.ReadToEnd();
+                    config = reader.ReadToEnd();
                 }
 
-                this.verurl=Update.Util.getValue(str, "v2zsver");
-                this.listurl=Update.Util.getValue(str, "v2zsup");
-                this.ver=Update.Util.getValue(str, "v2ver");
+                this.verurl=Update.Util.getValue(config, "v2zsver");
+                this.listurl=Update.Util.getValue(config, "v2zsup");
+                this.ver=Update.Util.getValue(config, "v2ver");
             }
 
 
@@ -406,17 +406,17 @@ namespace Update
                 OnProgress(0, "下载...", fulldownlength);
 
 
-			xldownload ul=new xldownload();
+			xldownload downloader=new xldownload();
 			if (OnProgress != null)
-				ul.OnData += new OnProgressHandler(OnProgress);
+				downloader.OnData += new OnProgressHandler(OnProgress);
 
 
             for (int i = 0; i < dl.list.Count; i++)
             {
                 string tmppath=gettmpdir(dl.list[i]);
 
-				ul.clearmission(tmppath);
-				ul.down(dl.list[i].url, tmppath, dl.list[i].name, dl.list[i].hash, dl.list[i].length);
+				downloader.clearmission(tmppath);
+				downloader.down(dl.list[i].url, tmppath, dl.list[i].name, dl.list[i].hash, dl.list[i].length);
             }
 
             if (OnProgress != null)
