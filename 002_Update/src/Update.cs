@@ -132,9 +132,8 @@ namespace Update
         {
             List<updateitem> needupdatelist = new List<updateitem>();
 
-            string url = listurl;
 			//升级服务器 取升级列表
-            string msg = Update.Util.Fetch(url, 10000, "UTF-8");
+            string msg = Update.Util.Fetch(listurl, 10000, "UTF-8");
             if (string.IsNullOrEmpty(msg))
                 throw new Exception("版本升级文件清单为空,或者获取不到");
 
