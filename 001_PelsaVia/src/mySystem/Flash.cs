@@ -40,7 +40,7 @@ namespace PelsaVia.mySystem
             }
             finally
             {
-                if (th != null && th.t != null) th.t.Dispose();
+                if (th != null && th.timer != null) th.timer.Dispose();
             }
         }
 

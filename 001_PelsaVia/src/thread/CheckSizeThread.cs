@@ -16,7 +16,7 @@ namespace PelsaVia.thread
     class CheckSizeThread : MyThread
     {
         #region 成员变量
-        public System.Timers.Timer t;
+        public System.Timers.Timer timer;
         private String fileName;
         private String filePath;
         private String fileSize;//文件总Siz
@@ -36,20 +36,20 @@ namespace PelsaVia.thread
         {
             // run returns at once. Ticks run on thread-pool threads, so updataEvent handlers are
             // called off the UI thread.
-            t = new System.Timers.Timer(500);//默认每半秒检测一次安装情况
-            t.Elapsed += new ElapsedEventHandler(CheckSize);
-            t.AutoReset = true;//是否重复执行 
-            t.Enabled = true;//是否执行
+            timer = new System.Timers.Timer(500);//默认每半秒检测一次安装情况
+            timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
+            timer.AutoReset = true;//是否重复执行 
+            timer.Enabled = true;//是否执行
         }
 
-        public void CheckSize(object source, ElapsedEventArgs e)
+        public void timer_Elapsed(object source, ElapsedEventArgs e)
         {
             try
             {
                 if (GlobalVariableClass.IsStop == true)//停止线程
                 {
                     // Dispose stops further ticks, and this tick ends here.
-                    this.t.Dispose();//停止运行
+                    this.timer.Dispose();//停止运行
                     return;
                 }
 
@@ -81,7 +81,7 @@ namespace PelsaVia.thread
                         {
                             handler(100, "安装完成  " + taskName);
                         }
-                        this.t.Dispose();//停止运行
+                        this.timer.Dispose();//停止运行
                     }
                     Debug.WriteLine(this.taskName + "---------安装进度----------" + (int)(Math.Round(percent)));
                 }
